@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace FirmwareUpdate;
+
+public partial class App : JSUIComponents.JsApp
+{ }

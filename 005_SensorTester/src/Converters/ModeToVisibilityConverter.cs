@@ -1,0 +1,33 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+using SensorTester.Models;
+
+namespace SensorTester.Converters;
+
+public class ModeToVisibilityConverter : IValueConverter
+{
+    /// <summary>
+    /// The parameter must be a boxed ScanMode; a null or string parameter fails to unbox. Returns
+    /// Visible only for the matching mode.
+    /// </summary>
+    private static object GetBoolFromState(object value, object parameter)
+    {
+        if(value is not ScanMode state)
+        {
+            return false;
+        }
+        return state == (ScanMode) parameter ? Visibility.Visible : Visibility.Collapsed;
+    }
+
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        return GetBoolFromState(value, parameter);
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        throw new NotImplementedException();
+    }
+}
