@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using FlatBuffers;
+using Google.FlatBuffers;
 
 namespace cyreto.schema.client
 {
 
 using global::System;
 using global::System.Collections.Generic;
-using global::FlatBuffers;
+using global::Google.FlatBuffers;
 
 /// <summary>
 /// A packet to pass brightness correction factors to sensors
@@ -16,7 +16,7 @@ public struct BrightnessCorrectionData : IFlatbufferObject
 {
   private Table __p;
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
-  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_2_0_0(); }
+  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_25_2_10(); }
   public static BrightnessCorrectionData GetRootAsBrightnessCorrectionData(ByteBuffer _bb) { return GetRootAsBrightnessCorrectionData(_bb, new BrightnessCorrectionData()); }
   public static BrightnessCorrectionData GetRootAsBrightnessCorrectionData(ByteBuffer _bb, BrightnessCorrectionData obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
   public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
@@ -95,7 +95,7 @@ public struct CameraLaserConfiguration : IFlatbufferObject
 {
   private Table __p;
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
-  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_2_0_0(); }
+  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_25_2_10(); }
   public static CameraLaserConfiguration GetRootAsCameraLaserConfiguration(ByteBuffer _bb) { return GetRootAsCameraLaserConfiguration(_bb, new CameraLaserConfiguration()); }
   public static CameraLaserConfiguration GetRootAsCameraLaserConfiguration(ByteBuffer _bb, CameraLaserConfiguration obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
   public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }

@@ -7,7 +7,7 @@ namespace cyreto.schema.client
 
 using global::System;
 using global::System.Collections.Generic;
-using global::FlatBuffers;
+using global::Google.FlatBuffers;
 
 public class MessageDataUnion {
   public MessageData Type { get; set; }

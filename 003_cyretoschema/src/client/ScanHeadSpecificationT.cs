@@ -2,7 +2,7 @@ namespace cyreto.schema.client
 {
     using global::System;
     using global::System.Collections.Generic;
-    using global::FlatBuffers;
+    using global::Google.FlatBuffers;
 
     /// <summary>
     /// Object form of the ScanHeadSpecification table. It is filled by UnPack and read by Pack,

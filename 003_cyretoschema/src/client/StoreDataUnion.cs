@@ -2,7 +2,7 @@ namespace cyreto.schema.client
 {
   using global::System;
   using global::System.Collections.Generic;
-  using global::FlatBuffers;
+  using global::Google.FlatBuffers;
 
   /// <summary>
   /// Holds one member of the StoreData union as its object form. Type selects which As method

@@ -7,7 +7,7 @@ namespace cyreto.schema.server
 
 using global::System;
 using global::System.Collections.Generic;
-using global::FlatBuffers;
+using global::Google.FlatBuffers;
 
 public struct Peaks : IFlatbufferObject
 {

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using FlatBuffers;
+using Google.FlatBuffers;
 
 namespace cyreto.schema.server
 {
 
 using global::System;
 using global::System.Collections.Generic;
-using global::FlatBuffers;
+using global::Google.FlatBuffers;
 
 /// <summary>
 /// A status packet for scan synchronization
@@ -16,7 +16,7 @@ public struct ScanSyncStatusData : IFlatbufferObject
 {
   private Table __p;
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
-  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_2_0_0(); }
+  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_25_2_10(); }
   public static ScanSyncStatusData GetRootAsScanSyncStatusData(ByteBuffer _bb) { return GetRootAsScanSyncStatusData(_bb, new ScanSyncStatusData()); }
   public static ScanSyncStatusData GetRootAsScanSyncStatusData(ByteBuffer _bb, ScanSyncStatusData obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
   public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
@@ -79,7 +79,7 @@ public struct StatusData : IFlatbufferObject
 {
   private Table __p;
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
-  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_2_0_0(); }
+  public static void ValidateVersion() { FlatBufferConstants.FLATBUFFERS_25_2_10(); }
   public static StatusData GetRootAsStatusData(ByteBuffer _bb) { return GetRootAsStatusData(_bb, new StatusData()); }
   public static StatusData GetRootAsStatusData(ByteBuffer _bb, StatusData obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
   public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }
