@@ -29,8 +29,12 @@ public static class ProcessExtensions
                 }
             }
         }, token).ConfigureAwait(false);
-        // Reading stops once the process has exited, so output still buffered at that point is not
-        // reported.
+        // Output still buffered when the process exits is reported as well.
+        string rest;
+        while ((rest = await proc.StandardOutput.ReadLineAsync().ConfigureAwait(false)) != null)
+        {
+            statusCallback.Invoke(rest);
+        }
         return proc.ExitCode;
     }
 }

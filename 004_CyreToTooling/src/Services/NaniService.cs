@@ -8,6 +8,7 @@ using CyreTo.Tooling.Models;
 using CyreTo.Tooling.Rest;
 using CyreTo.Tooling.Update;
 using RestSharp;
+using DataFormat = RestSharp.DataFormat;
 
 namespace CyreTo.Tooling.Services;
 

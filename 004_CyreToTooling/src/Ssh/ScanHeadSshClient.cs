@@ -225,7 +225,7 @@ public class ScanHeadSshClient : IDisposable
             await Task.Factory.FromAsync(command.BeginExecute(), command.EndExecute);
             return new SshCommandResult
             {
-                ExitStatus = command.ExitStatus,
+                ExitStatus = command.ExitStatus ?? -1,
                 Result = command.Result,
                 Error = command.Error,
                 Command = command.CommandText

@@ -1,0 +1,12 @@
+namespace CyreTo.Tooling.Update;
+
+/// <summary>
+/// The firmware version that an update carries.
+/// </summary>
+public record ScanHeadUpdateMeta
+{
+    public int VersionMajor { get; init; }
+    public int VersionMinor { get; init; }
+    public int VersionPatch { get; init; }
+    public string VersionCommit { get; init; } = string.Empty;
+}
