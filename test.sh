@@ -1,7 +1,41 @@
 #!/usr/bin/env bash
 # Builds the whole solution and runs every test on a clean checkout.
-# It installs and starts on 127.0.0.1 the Debian services that the tests talk to.
+# It installs (from Debian) and starts on 127.0.0.1 the services that the tests talk to.
 set -e
 cd "$(dirname "$0")"
+
+missing=()
+[ -x /usr/sbin/sshd ] || missing+=(openssh-server)
+if [ ${#missing[@]} -gt 0 ]; then
+  # Installing must not start the services with their packaged settings.
+  [ -e /usr/sbin/policy-rc.d ] || printf '#!/bin/sh\nexit 101\n' > /usr/sbin/policy-rc.d
+  chmod +x /usr/sbin/policy-rc.d
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" > /dev/null
+fi
+
+# The scan head's SSH service: root login by key only, its own config and host key.
+SSHDIR=/tmp/cyreto-sshd
+mkdir -p "$SSHDIR" /run/sshd
+[ -f "$SSHDIR/host_key" ] || ssh-keygen -q -t ed25519 -N '' -f "$SSHDIR/host_key"
+[ -f "$SSHDIR/client_key" ] || ssh-keygen -q -t rsa -b 2048 -m PEM -N '' -f "$SSHDIR/client_key"
+cp "$SSHDIR/client_key.pub" "$SSHDIR/authorized_keys"
+# ScanHeadSshClient loads its key from UserProfile + "\.ssh\JS50-RSA": on Linux one file name.
+cp "$SSHDIR/client_key" "$HOME\\.ssh\\JS50-RSA"
+cat > "$SSHDIR/sshd_config" <<CONF
+ListenAddress 127.0.0.1
+Port 22
+HostKey $SSHDIR/host_key
+PermitRootLogin prohibit-password
+PasswordAuthentication no
+KbdInteractiveAuthentication no
+AuthorizedKeysFile $SSHDIR/authorized_keys
+StrictModes no
+PidFile $SSHDIR/sshd.pid
+Subsystem sftp internal-sftp
+CONF
+[ -f "$SSHDIR/sshd.pid" ] && kill "$(cat "$SSHDIR/sshd.pid")" 2>/dev/null && sleep 1 || true
+/usr/sbin/sshd -f "$SSHDIR/sshd_config"
+
 dotnet build CyreTo.sln -c Release
 dotnet test tests/CyreTo.Tests/CyreTo.Tests.csproj -c Release --no-build

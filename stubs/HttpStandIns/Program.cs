@@ -4,7 +4,7 @@
 // requests arrive in absolute form with the original host name.
 namespace Stubs.HttpStandIns;
 
-/// <summary>Starts the stand-ins: <c>dotnet run --project stubs/HttpStandIns -- [port] [nani key]</c>.</summary>
+/// <summary>Starts the stand-ins: <c>dotnet run --project stubs/HttpStandIns -- [port] [nani key] [head files folder]</c>.</summary>
 public static class Program
 {
     /// <summary>Runs the stand-ins until stopped.</summary>
@@ -12,7 +12,8 @@ public static class Program
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 5080;
         string naniKey = args.Length > 1 ? args[1] : "nani-key";
-        var app = StandInHost.Build(port, naniKey, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(20));
+        string headFiles = args.Length > 2 ? args[2] : "head-files";
+        var app = StandInHost.Build(port, naniKey, headFiles, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(20));
         Console.WriteLine($"Stand-ins listening on http://127.0.0.1:{port}/ (use it as http_proxy)");
         app.Run();
     }

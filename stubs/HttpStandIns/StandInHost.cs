@@ -6,14 +6,15 @@ namespace Stubs.HttpStandIns;
 /// <summary>Builds and starts the web program of the HTTP stand-ins.</summary>
 public static class StandInHost
 {
-    /// <summary>Builds the program on 127.0.0.1:<paramref name="port"/> (0 picks a free port).</summary>
-    public static WebApplication Build(int port, string naniKey, TimeSpan queueTime, TimeSpan runTime)
+    /// <summary>Builds the program on 127.0.0.1:<paramref name="port"/> (0 picks a free port); heads' files are under <paramref name="headFiles"/>.</summary>
+    public static WebApplication Build(int port, string naniKey, string headFiles, TimeSpan queueTime, TimeSpan runTime)
     {
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
         var app = builder.Build();
         new TeamCityStandIn(queueTime, runTime).Map(app);
+        new HeadFileStandIn(headFiles).Map(app);
         return app;
     }
 

@@ -12,9 +12,12 @@ public static class StandIns
     /// <summary>The key the Nani stand-in accepts.</summary>
     public const string NaniKey = "test-nani-key";
 
+    /// <summary>The folder that holds each simulated head's files, one folder per serial.</summary>
+    public static readonly string HeadFiles = Directory.CreateTempSubdirectory("head-files").FullName;
+
     private static readonly Lazy<string> address = new(() =>
     {
-        var app = StandInHost.Build(0, NaniKey, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
+        var app = StandInHost.Build(0, NaniKey, HeadFiles, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2));
         string url = StandInHost.Start(app);
         HttpClient.DefaultProxy = new WebProxy(url);
         return url;
