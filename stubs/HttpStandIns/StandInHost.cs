@@ -15,6 +15,7 @@ public static class StandInHost
         var app = builder.Build();
         new TeamCityStandIn(queueTime, runTime).Map(app);
         new HeadFileStandIn(headFiles).Map(app);
+        new NaniStandIn(naniKey).Map(app);
         return app;
     }
 

@@ -1,4 +1,5 @@
 using System.Text.Json.Serialization;
+using CyreTo.Pinchot;
 
 namespace CyreTo.Tooling.Rest;
 
@@ -11,7 +12,7 @@ public record NaniUnitResponse
     public string SerialNumber { get; init; }
 
     [JsonPropertyName("product_type")]
-    public int ProductType { get; init; }
+    public ProductType ProductType { get; init; }
 
     [JsonPropertyName("mac")]
     public string Mac { get; init; }
