@@ -6,6 +6,8 @@ cd "$(dirname "$0")"
 
 missing=()
 [ -x /usr/sbin/sshd ] || missing+=(openssh-server)
+[ -x /usr/sbin/mariadbd ] || missing+=(mariadb-server)
+[ -x /usr/sbin/vsftpd ] || missing+=(vsftpd)
 if [ ${#missing[@]} -gt 0 ]; then
   # Installing must not start the services with their packaged settings.
   [ -e /usr/sbin/policy-rc.d ] || printf '#!/bin/sh\nexit 101\n' > /usr/sbin/policy-rc.d
@@ -36,6 +38,29 @@ Subsystem sftp internal-sftp
 CONF
 [ -f "$SSHDIR/sshd.pid" ] && kill "$(cat "$SSHDIR/sshd.pid")" 2>/dev/null && sleep 1 || true
 /usr/sbin/sshd -f "$SSHDIR/sshd_config"
+
+# The MAC address database: MariaDB on 127.0.0.1 (Debian's default bind address), database MAC
+# with the library's schema, and the user the tests connect as.
+mysqladmin ping > /dev/null 2>&1 || /etc/init.d/mariadb start > /dev/null
+mysql -e "CREATE DATABASE IF NOT EXISTS MAC; CREATE USER IF NOT EXISTS 'mac'@'localhost' IDENTIFIED BY 'mac'; CREATE USER IF NOT EXISTS 'mac'@'127.0.0.1' IDENTIFIED BY 'mac'; GRANT ALL ON MAC.* TO 'mac'@'localhost'; GRANT ALL ON MAC.* TO 'mac'@'127.0.0.1';"
+mysql MAC < 004_CyreToTooling/Resources/MAC.sql
+
+# The firmware FTP server: vsftpd, anonymous and read-only, serving /tmp/cyreto-ftp (the tests fill it).
+FTPDIR=/tmp/cyreto-ftp
+mkdir -p "$FTPDIR" /var/run/vsftpd/empty
+cat > /tmp/cyreto-vsftpd.conf <<CONF
+listen=YES
+listen_address=127.0.0.1
+anonymous_enable=YES
+local_enable=NO
+write_enable=NO
+anon_root=$FTPDIR
+no_anon_password=YES
+background=YES
+secure_chroot_dir=/var/run/vsftpd/empty
+CONF
+pkill -x vsftpd || true
+/usr/sbin/vsftpd /tmp/cyreto-vsftpd.conf
 
 dotnet build CyreTo.sln -c Release
 dotnet test tests/CyreTo.Tests/CyreTo.Tests.csproj -c Release --no-build

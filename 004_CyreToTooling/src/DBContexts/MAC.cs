@@ -143,7 +143,7 @@ namespace CyreTo.Tooling.DBContexts
 		/// <param name="optionsBuilder"></param>
 		protected override void OnConfiguring (DbContextOptionsBuilder optionsBuilder)
 		{
-			optionsBuilder.UseMySQL ("server=192.168.1.90;database=MAC;user=mac;password=<password>;SslMode=Required");
+			optionsBuilder.UseMySQL (Environment.GetEnvironmentVariable ("CYRETO_MAC_DB") ?? "server=192.168.1.90;database=MAC;user=mac;password=<password>;SslMode=Required");
 		}
 	}
 }

@@ -9,4 +9,10 @@ public record ScanHeadUpdateMeta
     public int VersionMinor { get; init; }
     public int VersionPatch { get; init; }
     public string VersionCommit { get; init; } = string.Empty;
+
+    /// <summary>The serial number of the head the update is made for.</summary>
+    public string SerialNumber { get; init; } = string.Empty;
+
+    /// <summary>The MAC address of the head the update is made for.</summary>
+    public string MacAddress { get; init; } = string.Empty;
 }

@@ -66,7 +66,7 @@ public abstract partial class UpdateGenerator : IDisposable
     /// </summary>
     internal UpdateGenerator()
     {
-        FtpService = new FtpClient("192.168.1.181")
+        FtpService = new FtpClient(Environment.GetEnvironmentVariable("CYRETO_FTP_HOST") ?? "192.168.1.181")
         {
             Credentials = new NetworkCredential("anonymous", "")
         };
