@@ -148,7 +148,7 @@ namespace FirmwareUpdate.ViewModels
 
         private async Task UpdateScanSyncs()
         {
-            var scanSyncDevices = SelectedDevices.Where(x => x.DeviceType == ResponseDeviceType.ScanSyncs).ToList();
+            var scanSyncDevices = SelectedDevices.Where(x => x.DeviceType == ResponseDeviceType.ScanSync).ToList();
             foreach (JSDeviceInfo deviceInfo in scanSyncDevices)
             {
                 try
@@ -234,7 +234,7 @@ namespace FirmwareUpdate.ViewModels
         {
             try
             {
-                var devices = SelectedDevices.Where(x => x.DeviceType == ResponseDeviceType.ScanHeads).ToList();
+                var devices = SelectedDevices.Where(x => x.DeviceType == ResponseDeviceType.ScanHead).ToList();
                 var warnings = new List<string>();
                 var progress = new ConcurrentDictionary<string, UpdateProgress>();
 
@@ -252,7 +252,7 @@ namespace FirmwareUpdate.ViewModels
                     appLoggerService.LogInfo($"Downloading scan head log for {device.SerialNumber}.");
                     try
                     {
-                        await scanServerLogService.DownloadScanHeadLog(device.SerialNumber, includeArchived: false).ConfigureAwait(false);
+                        await scanServerLogService.DownloadScanHeadLog(device.SerialNumber).ConfigureAwait(false);
                     }
                     catch (Exception e)
                     {
@@ -333,15 +333,15 @@ namespace FirmwareUpdate.ViewModels
                 // case that reaches this block anyway.
                 mbs.Caption = e.Reason switch
                 {
-                    UpdateExceptionReason.DeviceNotFound => "Device not found on network!",
-                    UpdateExceptionReason.FactoryUpdateRequired => "Need intermediate update!",
-                    UpdateExceptionReason.CantConnect => "Failed to connect to scan head!",
+                    UpdateExceptionReason.DeviceNotOnNetwork => "Device not found on network!",
+                    UpdateExceptionReason.NeedIntermediateUpdate => "Need intermediate update!",
+                    UpdateExceptionReason.FailedToConnect => "Failed to connect to scan head!",
                     UpdateExceptionReason.FileNotFound => "File not found!",
-                    UpdateExceptionReason.InvalidUpdate => "Bad update file!",
-                    UpdateExceptionReason.IncompatibleUpdate => "Update is not compatible with scan head!",
+                    UpdateExceptionReason.BadUpdateFile => "Bad update file!",
+                    UpdateExceptionReason.UpdateNotCompatible => "Update is not compatible with scan head!",
                     UpdateExceptionReason.Warning => "Warning!",
                     UpdateExceptionReason.Canceled => "Update canceled!",
-                    UpdateExceptionReason.Unknown => "Update failed for internal reasons!",
+                    UpdateExceptionReason.Unspecified => "Update failed for internal reasons!",
                     _ => "Update failed for internal reasons!",
                 };
                 appLoggerService.LogError($"{mbs.Caption}: {mbs.MessageBoxText}");
