@@ -166,7 +166,10 @@ public static class ViewModelBinder
     }
 }
 
-/// <summary>Attaches view events to view model actions: <c>[Event KeyDown] = [Action Add($eventArgs)]</c>.</summary>
+/// <summary>
+/// Attaches view events to view model actions: <c>[Event KeyDown] = [Action Add($eventArgs)]</c>;
+/// several may be joined with ';'.
+/// </summary>
 public static class Message
 {
     public static readonly DependencyProperty AttachProperty = DependencyProperty.RegisterAttached(
@@ -191,9 +194,19 @@ public static class Message
                     "$eventArgs" => args,
                     "$source" => sender,
                     "$dataContext" => element.DataContext,
-                    _ => (object)p
+                    _ => (object)p.Trim('\'')
                 }).ToArray();
-                ViewModelBinder.Invoke(element.DataContext, action, values);
+                // The action runs on the nearest data context up the tree that has it.
+                object target = element.DataContext;
+                for (DependencyObject node = element; node != null; node = LogicalTreeHelper.GetParent(node) ?? (node is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(node) : null))
+                {
+                    if (node is FrameworkElement { DataContext: { } context } && context.GetType().GetMethods().Any(x => x.Name == action && x.GetParameters().Length == values.Length))
+                    {
+                        target = context;
+                        break;
+                    }
+                }
+                ViewModelBinder.Invoke(target, action, values);
             });
             info.AddEventHandler(element, Delegate.CreateDelegate(info.EventHandlerType, handler.Target, handler.Method));
         }

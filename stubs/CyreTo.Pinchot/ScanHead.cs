@@ -260,7 +260,7 @@ public class ScanHead : IDisposable
         }
         return new Profile
         {
-            ScanHeadID = ID, Camera = pair.Camera, Laser = pair.Laser, LaserOnTimeUs = Configuration.DefaultLaserOnTimeUs,
+            ScanHeadID = ID, Camera = pair.Camera, Laser = pair.Laser, LaserOnTimeUs = (ushort)Configuration.DefaultLaserOnTimeUs,
             TimestampNs = timestampNs, RawPoints = points
         };
     }

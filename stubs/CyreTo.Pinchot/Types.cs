@@ -222,7 +222,7 @@ public interface IProfile
     uint ScanHeadID { get; }
     Camera Camera { get; }
     Laser Laser { get; }
-    uint LaserOnTimeUs { get; }
+    ushort LaserOnTimeUs { get; }
     uint ValidPointCount { get; }
     ulong TimestampNs { get; }
 
@@ -238,7 +238,7 @@ internal class Profile : IProfile
     public uint ScanHeadID { get; init; }
     public Camera Camera { get; init; }
     public Laser Laser { get; init; }
-    public uint LaserOnTimeUs { get; init; }
+    public ushort LaserOnTimeUs { get; init; }
     public ulong TimestampNs { get; init; }
     public Point2D[] RawPoints { get; init; }
     public uint ValidPointCount => (uint)GetValidXYPoints().Count();

@@ -56,7 +56,8 @@ namespace MvvmDialogs
             var dialog = new Microsoft.Win32.SaveFileDialog
             {
                 Title = settings.Title, InitialDirectory = settings.InitialDirectory, Filter = settings.Filter,
-                FilterIndex = settings.FilterIndex, FileName = settings.FileName, DefaultExt = settings.DefaultExt
+                FilterIndex = settings.FilterIndex, FileName = settings.FileName, DefaultExt = settings.DefaultExt,
+                CheckFileExists = settings.CheckFileExists
             };
             bool? result = dialog.ShowDialog(Owner(ownerViewModel));
             settings.FileName = dialog.FileName;
@@ -103,5 +104,6 @@ namespace MvvmDialogs.FrameworkDialogs.SaveFile
         public int FilterIndex { get; set; } = 1;
         public string FileName { get; set; } = string.Empty;
         public string DefaultExt { get; set; } = string.Empty;
+        public bool CheckFileExists { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 using Caliburn.Micro;
 using CyreTo.Pinchot;
 using CyreTo.Tooling.Extensions;
-using JSUIComponents.Helpers;
+using FennoRo;
 using MvvmDialogs;
 using MvvmDialogs.FrameworkDialogs.OpenFile;
 using OxyPlot;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Threading;
 using Caliburn.Micro;
 using CyreTo.Pinchot;
-using JSUIComponents.Helpers;
+using FennoRo;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Legends;
@@ -194,6 +194,12 @@ public class LivePointDataViewModel : Screen,
             return;
         }
 
+        // Last refresh's fit lines go; new ones are drawn below while ShowLsf is set.
+        foreach (var fit in LiveDataPlotModel.Annotations.Where(a => Equals(a.Tag, nameof(LeastSquaresFit))).ToList())
+        {
+            LiveDataPlotModel.Annotations.Remove(fit);
+        }
+
         foreach (var shid in latestProfiles.Keys)
         {
             foreach (var cam in latestProfiles[shid].Keys)
@@ -206,6 +212,11 @@ public class LivePointDataViewModel : Screen,
                     activeSeries[shid][cam][laser].Points.Clear();
                     activeSeries[shid][cam][laser].Points.AddRange(validPoints.Select(q => new ScatterPoint(q.X, q.Y, double.NaN, q.Brightness, null)));
                     Info.Update(latestProfiles[shid][cam][laser]);
+                    if (ShowLsf && validPoints.Count() > 1)
+                    {
+                        LeastSquaresFit(validPoints, out double m, out double b);
+                        LiveDataPlotModel.Annotations.Add(new LineAnnotation { Slope = m, Intercept = b, Tag = nameof(LeastSquaresFit), Color = activeSeries[shid][cam][laser].MarkerFill });
+                    }
                 }
 
                 // Clearing after drawing means a pair with no new profile keeps its last points on

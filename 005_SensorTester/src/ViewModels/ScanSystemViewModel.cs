@@ -14,6 +14,7 @@ using CyreTo.Tooling;
 using MvvmDialogs;
 
 using NLog;
+using LogManager = NLog.LogManager;
 
 namespace SensorTester.ViewModels
 {

@@ -13,6 +13,7 @@ using CyreTo.Pinchot;
 using CyreTo.Tooling;
 using MvvmDialogs;
 using NLog;
+using LogManager = NLog.LogManager;
 using NLog.Config;
 using SensorTester.Models;
 using ScanMode = SensorTester.Models.ScanMode;
