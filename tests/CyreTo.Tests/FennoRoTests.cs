@@ -67,6 +67,21 @@ public class FennoRoTests
     }
 
     [Fact]
+    public void BuildInfoEqualityAndParseRules()
+    {
+        var queued = new TCBuildInfo { Id = "7", Number = "?", State = TCBuildState.Queued };
+        var done = new TCBuildInfo { Id = "7", Number = "3", State = TCBuildState.Succeeded };
+        Assert.True(queued == done);
+        Assert.Equal(queued.GetHashCode(), done.GetHashCode());
+        Assert.Single(new HashSet<TCBuildInfo> { queued, done });
+
+        var parse = typeof(TCClient).GetMethod("ParseBuildInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        var failed = (TCBuildInfo)parse.Invoke(null, new object[] { System.Xml.Linq.XElement.Parse(
+            "<build id=\"9\" number=\"4-master\" state=\"finished\" status=\"FAILURE\"><finishDate>20261214T101500+0000</finishDate></build>") });
+        Assert.Equal(("4", TCBuildState.Failed, null), (failed.Number, failed.State, failed.StatusText));
+    }
+
+    [Fact]
     public void PaletteWrapsColourAndShadeIndexes()
     {
         Assert.Equal(OxyColorGenerator.GetColor(0), OxyColorGenerator.GetColor(0, 0));

@@ -101,6 +101,44 @@ public class HeadServiceTests
     }
 
     [Fact]
+    public async Task JSLoggerNewCaptureReplacesTheStoppedOne()
+    {
+        string log = HeadLog("4006", "first run\n");
+        JSLogger.SetupLogging(backUpToNimbus: false);
+        JSLogger.CaptureScanHeadLog("4006");
+        await StandIns.Eventually(() => Task.FromResult(JSLogger.GetScanHeadLogContent("4006") ?? ""), c => c.Contains("first run"));
+        JSLogger.StopScanHeadLogCapture("4006");
+        File.WriteAllText(log, "second run\n");
+        JSLogger.CaptureScanHeadLog("4006");
+        await StandIns.Eventually(() => Task.FromResult(JSLogger.GetScanHeadLogContent("4006") ?? ""), c => c.Contains("second run"));
+        JSLogger.StopScanHeadLogCapture("4006");
+        await Task.Delay(700);
+        File.AppendAllText(log, "after stop\n");
+        await Task.Delay(1200);
+        Assert.DoesNotContain("after stop", JSLogger.GetScanHeadLogContent("4006"));
+        JSLogger.Cleanup();
+    }
+
+    [Fact]
+    public async Task ShellStreamKeepsLineBreaksAndOneSubscriptionAfterReopen()
+    {
+        using var ssh = new ScanHeadSshClient(Device("4007"));
+        ssh.Connect();
+        var received = new System.Text.StringBuilder();
+        EventHandler<string> callback = (_, data) => { lock (received) received.Append(data); };
+        ssh.OpenShellStream(callback);
+        ssh.CloseShellStream();
+        ssh.OpenShellStream(callback);
+        ssh.WriteShellStream("echo mark-one; sleep 0.3; echo mark-two");
+        string Text() { lock (received) return received.ToString(); }
+        await StandIns.Eventually(() => Task.FromResult(Text()), t => t.Contains("mark-two"));
+        await Task.Delay(300);
+        Assert.Matches(@"mark-one\r?\n(.|\n)*mark-two", Text());
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(Text(), "mark-two"));
+        ssh.CloseShellStream();
+    }
+
+    [Fact]
     public async Task SshClientRunsCommandsAndMovesFiles()
     {
         using var ssh = new ScanHeadSshClient(Device("4004"));

@@ -87,6 +87,21 @@ public class SensorTesterTests
         Assert.Equal(new[] { (1, "0.A"), (2, "0.B") }, editor.Phases.Select(p => (p.PhaseId, string.Join(",", p.SelectedPhaseableItems))));
     }
 
+    [Fact]
+    public void EachPhaseLastsItsOwnLongestLaserOnTime()
+    {
+        Heads.UseNetwork((7004, "JS50WX", "16.2.3"), (7005, "JS50WSC", "16.2.3"));
+        var system = new ScanSystem(ScanSystemUnits.Inches);
+        var editor = new PhaseEditorViewModel();
+        AddHead(system, editor, 7004, 0);
+        var shortHead = system.CreateScanHead(7005, 1);
+        shortHead.Configuration.SetLaserOnTime(100, 200, 300);
+        editor.HeadAdded(null, new ScanSystemViewModel.ScanHeadEventArgs { Head = shortHead });
+        editor.Phases[0].SelectedPhaseableItems.Remove("1.A");
+        editor.SetSelected(3, "1.A");
+        Assert.Equal(new[] { 1.0, 1.0, 0.3 }, editor.Phases.Select(p => p.PhaseDuration));
+    }
+
     private sealed class ProfileSink : IHandle<IProfile>
     {
         public int Count;

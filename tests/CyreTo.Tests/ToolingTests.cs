@@ -85,12 +85,18 @@ public class ToolingTests
         string text = head.HwInfoToText(data);
         Assert.Contains("Serial Number: 2002\n", text);
         Assert.Contains("Head Type: JS-50 WX\n", text);
+        Assert.Contains("Mapple Correction Shift Enabled: False\n", text);
+        head.SetIntrinsicCorrectionShift(true);
+        Assert.Contains("Mapple Correction Shift Enabled: True\n", head.HwInfoToText(await head.GetHardwareData()));
+        head.SetIntrinsicCorrectionShift(false);
 
         system.Disconnect();
         var failed = await head.GetHardwareData();
         Assert.Equal((2002u, ProductType.JS50WX), (failed.SerialNumber, failed.Model));
-        Assert.Contains("power data", failed.HardwareFetchErrors);
-        Assert.Contains("UUIDs", failed.HardwareFetchErrors);
+        var errors = failed.HardwareFetchErrors.Split('\n');
+        Assert.Equal(5, errors.Length);
+        Assert.StartsWith("REST call to get power data", errors[0]);
+        Assert.StartsWith("REST call to get UUIDs", errors[2]);
         Assert.Equal(string.Empty, failed.Power);
     }
 
@@ -118,11 +124,15 @@ public class ToolingTests
 
         string src = Directory.CreateTempSubdirectory().FullName, dst = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         File.WriteAllText(Path.Combine(src, "one.txt"), "1");
+        Directory.CreateDirectory(Path.Combine(src, "sub"));
+        File.WriteAllText(Path.Combine(src, "sub", "two.txt"), "2");
         JSDirectoryExtensions.CopyToNetworkDrive(src, dst);
         Assert.Equal("1", File.ReadAllText(Path.Combine(dst, "one.txt")));
         JSDirectoryExtensions.MoveToNetworkDrive(src, dst + "2");
         Assert.False(Directory.Exists(src));
         Assert.True(File.Exists(Path.Combine(dst + "2", "one.txt")));
+        Assert.Equal("2", File.ReadAllText(Path.Combine(dst + "2", "sub", "two.txt")));
+        Assert.False(File.Exists(Path.Combine(dst, "sub", "two.txt")));
 
         var lines = new List<string>();
         var proc = new Process { StartInfo = new ProcessStartInfo("sh", "-c \"echo one; echo two; exit 3\"") { RedirectStandardOutput = true } };

@@ -45,9 +45,8 @@ public class ShellViewModel : Screen, IHandle<ProgressUpdate>
             if (this.selectedResponse != null)
             {
                 Details.SelectedDevices = value;
-                // First() throws on an empty list, so a non-null selection must hold at least one
-                // device. The first selected device becomes the single selection.
-                Details.SingleSelection = value.First();
+                // The first selected device becomes the single selection; none for an empty list.
+                Details.SingleSelection = value.FirstOrDefault();
             }
             
             // CanUpdate and PanelEnabled are derived from SelectedResponse, so their bindings must

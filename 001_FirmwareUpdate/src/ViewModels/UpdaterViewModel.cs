@@ -443,9 +443,9 @@ namespace FirmwareUpdate.ViewModels
                 await SendProgressUpdate("Adjusting internal calibration and restarting. Please wait...", 0, 100).ConfigureAwait(false);
                 await Task.Delay(TimeSpan.FromSeconds(1));
 
-                // Every selected device is restarted in parallel, not only the eligible ones. Each
-                // temporary ScanHead is disposed right after its restart request.
-                Parallel.ForEach(SelectedDevices, device =>
+                // The eligible devices, whose correction the dialog changed, are restarted in
+                // parallel. Each temporary ScanHead is disposed right after its restart request.
+                Parallel.ForEach(eligibleDevices, device =>
                 {
                     var tempScanHead = new ScanHead
                     {

@@ -48,7 +48,7 @@ namespace FennoRo.TeamCity
 
         public override int GetHashCode()
         {
-            return Tuple.Create(Id, Number, State).GetHashCode();
+            return Id?.GetHashCode() ?? 0;
         }
 
         public static bool operator ==(TCBuildInfo left, TCBuildInfo right) => left.Equals(right);

@@ -92,7 +92,7 @@ namespace FennoRo.TeamCity
             {
                 statusText = "Queued";
             }
-            else if (state == TCBuildState.Failed && statusText.Contains(';'))
+            else if (state == TCBuildState.Failed && statusText != null && statusText.Contains(';'))
             {
                 statusText = statusText[..statusText.IndexOf(';')];
             }

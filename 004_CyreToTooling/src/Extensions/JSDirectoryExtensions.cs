@@ -41,6 +41,11 @@ public static class JSDirectoryExtensions
         // Files are copied before the source folder is deleted, so a copy failure throws and the
         // source stays.
         CopyToNetworkDrive(srcDir, dstDir);
+        // Subfolders are moved too, before the source folder is deleted with them.
+        foreach (string subDir in Directory.GetDirectories(srcDir))
+        {
+            MoveToNetworkDrive(subDir, Path.Combine(dstDir, Path.GetFileName(subDir)));
+        }
 
         // cleanup source files after a successful copy.
         Directory.Delete(srcDir, true);

@@ -148,7 +148,7 @@ public static class ScanHeadExtensions
 			}
 			catch (Exception e)
 			{
-				errors += "Unexpected error occurred getting basic head details: " + e.Message;
+				errors += "Unexpected error occurred getting basic head details: " + e.Message + "\n";
 			}
 
 			try
@@ -157,13 +157,12 @@ public static class ScanHeadExtensions
 
 				data.VoltageRail = string.Join ("\n", powerData.VoltageRails.Select ((q, i) => $"({i}) {q:0.00} V"));
 				data.CurrentRail = string.Join ("\n", powerData.CurrentRails.Select ((q, i) => $"({i}) {q:0.0000} A"));
-				// Power below 0.1 is multiplied by 1000 but still labelled W; for example 0.05 is
-				// shown as "50.0000 W".
-				data.Power = $"{(powerData.Power < 0.1 ? powerData.Power * 1000 : powerData.Power):0.0000} W";
+				// Power below 0.1 W is shown in mW; for example 0.05 is shown as "50.0000 mW".
+				data.Power = powerData.Power < 0.1 ? $"{powerData.Power * 1000:0.0000} mW" : $"{powerData.Power:0.0000} W";
 			}
 			catch (Exception e)
 			{
-				errors += "REST call to get power data from scan server failed: " + e.Message;
+				errors += "REST call to get power data from scan server failed: " + e.Message + "\n";
 			}
 
 			try
@@ -188,7 +187,7 @@ public static class ScanHeadExtensions
 			}
 			catch (Exception e)
 			{
-				errors += "REST call to get temperature data from scan server failed: " + e.Message;
+				errors += "REST call to get temperature data from scan server failed: " + e.Message + "\n";
 			}
 
 			try
@@ -199,7 +198,7 @@ public static class ScanHeadExtensions
 			}
 			catch (Exception e)
 			{
-				errors += "REST call to get UUIDs from scan server failed: " + e.Message;
+				errors += "REST call to get UUIDs from scan server failed: " + e.Message + "\n";
 			}
 
 			try
@@ -211,7 +210,7 @@ public static class ScanHeadExtensions
 			}
 			catch (Exception e)
 			{
-				errors += "REST call to get mapple files from scan server failed: " + e.Message;
+				errors += "REST call to get mapple files from scan server failed: " + e.Message + "\n";
 			}
 
 			// Intrinsic correction is queried only for JS50WX and JS50WSC heads with firmware
@@ -228,13 +227,12 @@ public static class ScanHeadExtensions
 				}
 				catch (Exception e)
 				{
-					errors += "REST call to get intrinsic correction shift from scan server failed: " + e.Message;
+					errors += "REST call to get intrinsic correction shift from scan server failed: " + e.Message + "\n";
 				}
 			}
 
-			// The error messages are joined without any separator, so several failures run
-			// together in one string.
-			data.HardwareFetchErrors = errors;
+			// One line per failed call.
+			data.HardwareFetchErrors = errors.TrimEnd ('\n');
 		}).ConfigureAwait (true);
 
 		return data;
@@ -267,8 +265,7 @@ public static class ScanHeadExtensions
 		str.Append ($"Power Supply Temp: {data.PowerSupplyTemp}\n");
 		str.Append ($"Camera Temps: {data.CameraTemps}\n");
 		str.Append ($"Mainboard Humidity: {data.MainBoardHumidity}\n");
-		// This line shows eligibility for the correction shift, not whether the shift is applied.
-		str.Append ($"Mapple Correction Shift Enabled: {data.IsEligibleForIntrinsicCorrection}\n");
+		str.Append ($"Mapple Correction Shift Enabled: {data.IntrinsicCorrectionApplied}\n");
 		str.Append ($"Mapple Files: {data.MappleFileList}\n");
 		str.Append ($"Camera UUIDs: {data.CameraUuidsString}\n");
 		str.Append ($"Mainboard UUID: {data.MainboardUuid}\n");

@@ -493,8 +493,8 @@ namespace CyreTo.Tooling.Logging
             // through the catch blocks in PollServerLog.
             _ = Task.Run(() => PollServerLog(log, copyToNimbus), log.Cts.Token);
 
-            // Entries are never removed, so a repeated serial number adds a second entry and Find
-            // only returns the first.
+            // A new capture replaces an earlier one of the same serial number.
+            scanHeadLogList.RemoveAll(x => x.SerialNumber == serialNumber);
             scanHeadLogList.Add(log);
         }
 

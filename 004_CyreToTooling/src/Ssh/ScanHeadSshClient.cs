@@ -384,8 +384,8 @@ public class ScanHeadSshClient : IDisposable
             return;
         }
 
-        // CloseShellStream never removes this handler, so each reopen adds another subscriber next
-        // to the earlier ones.
+        // A reopen with the same callback keeps one subscription.
+        StreamDataReceivedEvent -= dataCallback;
         StreamDataReceivedEvent += dataCallback;
         shellStream.DataReceived += DataReceived;
     }
@@ -407,9 +407,8 @@ public class ScanHeadSshClient : IDisposable
 
     private void DataReceived(object? sender, ShellDataEventArgs e)
     {
-        // Each chunk is decoded and trimmed on its own, so whitespace and line breaks at chunk
-        // edges are lost.
-        var s = Encoding.UTF8.GetString(e.Data).Trim();
+        // Chunks are passed on whole, so line breaks at chunk edges are kept.
+        var s = Encoding.UTF8.GetString(e.Data);
         StreamDataReceived?.Invoke(this, s);
     }
 }

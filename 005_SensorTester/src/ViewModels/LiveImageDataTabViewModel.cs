@@ -31,9 +31,8 @@ public class LiveImageDataTabViewModel : Screen
         Lasers.AddRange(head.Lasers);
         DialogService = IoC.Get<IDialogService>();
 
-        // Buffer is fixed at 1456 x 1088 Bgr24 here, while the pixel loop writes rows and columns
-        // from the head specification; both must agree or WritePixels fails.
-        SensorImage = new WriteableBitmap(1456, 1088, 90, 90, System.Windows.Media.PixelFormats.Bgr24, null);
+        // The buffer has the head specification's columns and rows, as the pixel loop writes them.
+        SensorImage = new WriteableBitmap((int)head.Specification.MaxCameraColumns, (int)head.Specification.MaxCameraRows, 90, 90, System.Windows.Media.PixelFormats.Bgr24, null);
         ImageRotation = 0;
         ImageExposureTimeUs = head.Configuration.DefaultCameraExposureTimeUs.ToString();
         MinLaserOnTimeUs = head.Configuration.MinLaserOnTimeUs;

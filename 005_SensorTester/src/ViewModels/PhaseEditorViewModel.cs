@@ -69,11 +69,10 @@ public class PhaseEditorViewModel : Screen
     /// </summary>
     public void Validate()
     {
-        // This maximum is declared outside the phase loop, so it carries over from earlier phases.
-        // A phase's duration is never below the one before it.
-        uint maxLaserOnTimeUs = 0;
         foreach (PhaseViewModel phase in Phases)
         {
+            // Each phase lasts as long as the longest laser-on time of its own heads.
+            uint maxLaserOnTimeUs = 0;
             foreach (string item in phase.SelectedPhaseableItems)
             {
                 // Selected keys no longer in the dictionary, and heads not in scanHeads, add
