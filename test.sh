@@ -22,8 +22,9 @@ mkdir -p "$SSHDIR" /run/sshd
 [ -f "$SSHDIR/host_key" ] || ssh-keygen -q -t ed25519 -N '' -f "$SSHDIR/host_key"
 [ -f "$SSHDIR/client_key" ] || ssh-keygen -q -t rsa -b 2048 -m PEM -N '' -f "$SSHDIR/client_key"
 cp "$SSHDIR/client_key.pub" "$SSHDIR/authorized_keys"
-# ScanHeadSshClient loads its key from UserProfile + "\.ssh\JS50-RSA": on Linux one file name.
-cp "$SSHDIR/client_key" "$HOME\\.ssh\\JS50-RSA"
+# ScanHeadSshClient loads its key from UserProfile + "\.ssh\JS50-RSA": on Linux one file name
+# in $HOME (or, without HOME, the account's home), as .NET finds UserProfile.
+cp "$SSHDIR/client_key" "${HOME:-$(getent passwd "$(id -u)" | cut -d: -f6)}\\.ssh\\JS50-RSA"
 cat > "$SSHDIR/sshd_config" <<CONF
 ListenAddress 127.0.0.1
 Port 22

@@ -17,7 +17,8 @@ namespace CyreTo.Tests;
 /// </summary>
 public class HeadServiceTests
 {
-    private static readonly string LoginFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+    /// <summary>Root's home, where the SSH service logs root in.</summary>
+    private static readonly string LoginFolder = File.ReadLines("/etc/passwd").First(l => l.StartsWith("root:")).Split(':')[5];
 
     public HeadServiceTests()
     {
