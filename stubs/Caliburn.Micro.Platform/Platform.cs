@@ -52,8 +52,17 @@ public class XamlPlatformProvider : IPlatformProvider
     {
         foreach (var window in views.OfType<DependencyObject>().Select(v => v as Window ?? Window.GetWindow(v)).Where(w => w != null))
         {
-            if (dialogResult != null && System.Windows.Interop.ComponentDispatcher.IsThreadModal) window.DialogResult = dialogResult;
-            else window.Close();
+            try
+            {
+                // Setting the result of a dialog also closes it.
+                if (dialogResult != null) window.DialogResult = dialogResult;
+                else window.Close();
+            }
+            catch (InvalidOperationException)
+            {
+                // Not shown as a dialog.
+                window.Close();
+            }
         }
         return Task.CompletedTask;
     };
@@ -127,7 +136,10 @@ public class WindowManager : IWindowManager
         {
             window.SetBinding(Window.TitleProperty, nameof(IHaveDisplayName.DisplayName));
         }
-        ViewModelBinder.Bind(rootModel, window, context);
+        // The located view is what the view model is bound and attached to; a wrapping window
+        // shares its data context.
+        window.DataContext = rootModel;
+        ViewModelBinder.Bind(rootModel, view, context);
         foreach (var (name, value) in settings ?? new Dictionary<string, object>())
         {
             window.GetType().GetProperty(name)?.SetValue(window, value);
