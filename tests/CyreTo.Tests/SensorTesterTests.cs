@@ -112,6 +112,44 @@ public class SensorTesterTests
         }
     }
 
+    private sealed class ImageSink : IHandle<IList<CameraImage>>
+    {
+        public readonly List<CameraImage> Images = new();
+        public Task HandleAsync(IList<CameraImage> message, CancellationToken cancellationToken)
+        {
+            lock (Images) Images.AddRange(message);
+            return Task.CompletedTask;
+        }
+    }
+
+    [Fact]
+    public async Task ImageDistributorPublishesTheActiveCameraUntilStopped()
+    {
+        var (system, head) = Heads.Connected(7006, "JS50WX");
+        var events = new EventAggregator();
+        var sink = new ImageSink();
+        events.SubscribeOnPublishedThread(sink);
+        var images = new ImageDistributor(events) { ActiveHead = head, ActiveCamera = Camera.B, ActiveLaser = Laser.Laser1, LaserOnTimeUs = 400 };
+        images.CameraExposureTimeUs = 1;
+        Assert.Equal(head.Specification.MinCameraExposureUs, images.CameraExposureTimeUs);
+        images.CameraExposureTimeUs = uint.MaxValue;
+        Assert.Equal(head.Specification.MaxCameraExposureUs, images.CameraExposureTimeUs);
+
+        images.Start();
+        await StandIns.Eventually(() => Task.FromResult(sink.Images.Count), c => c >= 2);
+        images.Stop();
+        await Task.Delay(200);
+        int count;
+        lock (sink.Images) count = sink.Images.Count;
+        await Task.Delay(200);
+        lock (sink.Images)
+        {
+            Assert.Equal(count, sink.Images.Count);
+            Assert.All(sink.Images, i => Assert.Equal((Camera.B, Laser.Laser1), (i.Camera, i.Laser)));
+        }
+        system.Dispose();
+    }
+
     [Fact]
     public async Task DistributorDeliversProfilesUntilCancelled()
     {
