@@ -112,6 +112,18 @@ public class SensorTesterTests
         }
     }
 
+    [Fact]
+    public async Task AlignmentEditorRereadsTheHeadWhenAutoAlignmentChangesIt()
+    {
+        var events = new EventAggregator();
+        IoC.GetInstance = (service, _) => service == typeof(IEventAggregator) ? events : null;
+        var editor = new EditAlignmentViewModel(events, null);
+        var changed = new List<string>();
+        editor.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        await events.PublishOnUIThreadAsync(new AutoAlignmentViewModel(new MvvmDialogs.DialogService(), events));
+        Assert.Equal(new[] { "ShiftX", "ShiftY", "Roll", "Orientation" }, changed);
+    }
+
     private sealed class ImageSink : IHandle<IList<CameraImage>>
     {
         public readonly List<CameraImage> Images = new();

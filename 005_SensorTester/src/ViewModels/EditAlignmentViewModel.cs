@@ -174,6 +174,8 @@ namespace SensorTester.ViewModels
         {
             this.eventAggregator = eventAggregator;
             this.dialogService = dialogService;
+            // Receives the auto alignment's changes to the head's alignment.
+            eventAggregator.SubscribeOnUIThread(this);
         }
 
         public void DisplayAlignmentException(Exception e)
