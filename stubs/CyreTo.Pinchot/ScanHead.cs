@@ -153,7 +153,7 @@ public class ScanHead : IDisposable
                 peaks[c] = new ImagePeak { Subpixel = row * 32, Brightness = brightness };
             }
         }
-        return new CameraImage { Camera = camera, Laser = laser ?? default, Height = (uint)rows, Width = (uint)columns, Data = data, Peaks = peaks };
+        return new CameraImage { Camera = camera, Laser = laser ?? default, Data = data, Peaks = peaks };
     }
 
     /// <summary>Rails of the supply and the power they draw together.</summary>
@@ -229,16 +229,15 @@ public class ScanHead : IDisposable
         long due = system.CyclesDone() * elements.Count;
         if (profilesTaken >= due) return false;
         var pair = elements[(int)(profilesTaken % elements.Count)];
-        ulong time = (ulong)(profilesTaken / elements.Count + 1) * system.PeriodUs * 1000;
         profilesTaken++;
-        profile = MakeProfile(pair, time);
+        profile = MakeProfile(pair);
         return true;
     }
 
     internal void ResetProfiles() => profilesTaken = 0;
 
     /// <summary>The board at height 10 (inches, or the same in mm) seen by one pair.</summary>
-    private IProfile MakeProfile(CameraLaserPair pair, ulong timestampNs)
+    private IProfile MakeProfile(CameraLaserPair pair)
     {
         int step = system.Format switch
         {
@@ -261,7 +260,7 @@ public class ScanHead : IDisposable
         return new Profile
         {
             ScanHeadID = ID, Camera = pair.Camera, Laser = pair.Laser, LaserOnTimeUs = (ushort)Configuration.DefaultLaserOnTimeUs,
-            TimestampNs = timestampNs, RawPoints = points
+            RawPoints = points
         };
     }
 

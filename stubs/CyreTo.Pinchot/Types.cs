@@ -205,8 +205,6 @@ public class CameraImage
 {
     public Camera Camera { get; init; }
     public Laser Laser { get; init; }
-    public uint Height { get; init; }
-    public uint Width { get; init; }
     public byte[] Data { get; init; }
     internal ImagePeak[] Peaks { get; init; } = Array.Empty<ImagePeak>();
 
@@ -224,7 +222,6 @@ public interface IProfile
     Laser Laser { get; }
     ushort LaserOnTimeUs { get; }
     uint ValidPointCount { get; }
-    ulong TimestampNs { get; }
 
     /// <summary>All points, invalid ones as NaN.</summary>
     Point2D[] RawPoints { get; }
@@ -239,7 +236,6 @@ internal class Profile : IProfile
     public Camera Camera { get; init; }
     public Laser Laser { get; init; }
     public ushort LaserOnTimeUs { get; init; }
-    public ulong TimestampNs { get; init; }
     public Point2D[] RawPoints { get; init; }
     public uint ValidPointCount => (uint)GetValidXYPoints().Count();
     public IEnumerable<Point2D> GetValidXYPoints() => RawPoints.Where(p => !double.IsNaN(p.X) && !double.IsNaN(p.Y));

@@ -17,7 +17,6 @@ public class SensorTesterTests
         public Laser Laser => Laser.Laser1;
         public ushort LaserOnTimeUs => 0;
         public uint ValidPointCount => (uint)RawPoints.Length;
-        public ulong TimestampNs => 0;
         public Point2D[] RawPoints { get; init; }
         public IEnumerable<Point2D> GetValidXYPoints() => RawPoints;
     }
