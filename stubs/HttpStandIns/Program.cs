@@ -1,5 +1,6 @@
 // Stand-in: one small web program that plays the HTTP servers this product talks to and that
-// cannot be had here (TeamCity's REST API, the Nani report API, the scan heads' file service).
+// cannot be had here (TeamCity's REST API, the Nani report API, the scan heads' file service,
+// the scan syncs' firmware upload).
 // It listens on 127.0.0.1 only; clients reach it through the standard HTTP proxy setting, so
 // requests arrive in absolute form with the original host name.
 namespace Stubs.HttpStandIns;

@@ -6,7 +6,7 @@ namespace Stubs.HttpStandIns;
 /// <summary>Builds and starts the web program of the HTTP stand-ins.</summary>
 public static class StandInHost
 {
-    /// <summary>Builds the program on 127.0.0.1:<paramref name="port"/> (0 picks a free port); heads' files are under <paramref name="headFiles"/>.</summary>
+    /// <summary>Builds the program on 127.0.0.1:<paramref name="port"/> (0 picks a free port); heads' files and scan sync uploads are under <paramref name="headFiles"/>.</summary>
     public static WebApplication Build(int port, string naniKey, string headFiles, TimeSpan queueTime, TimeSpan runTime)
     {
         var builder = WebApplication.CreateSlimBuilder();
@@ -16,6 +16,7 @@ public static class StandInHost
         new TeamCityStandIn(queueTime, runTime).Map(app);
         new HeadFileStandIn(headFiles).Map(app);
         new NaniStandIn(naniKey).Map(app);
+        new ScanSyncStandIn(headFiles).Map(app);
         return app;
     }
 

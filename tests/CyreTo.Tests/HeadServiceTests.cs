@@ -52,6 +52,8 @@ public class HeadServiceTests
         Assert.Equal("boot\nready\n", File.ReadAllText(Assert.Single(Directory.GetFiles(destination))));
         JSLogger.Cleanup();
 
+        // The built FirmwareUpdate program is the entry program: its first resource holds the error messages.
+        Assembly.SetEntryAssembly(typeof(FirmwareUpdate.Models.ProgressUpdate).Assembly);
         var service = new ScanServerLogService();
         Assert.Empty(service.ScanServerErrors);
         string file = Path.Combine(destination, "service.log");

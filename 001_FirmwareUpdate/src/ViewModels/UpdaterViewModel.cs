@@ -436,7 +436,7 @@ namespace FirmwareUpdate.ViewModels
             // change.
             if (await (dynamic)dialogTask && (dialog.WasChanged))
             {
-                appLoggerService.LogInfo($"Changing intrinsic correction for serials {string.Join(", ", SelectedDevices.Select(x => x.SerialNumber))}");
+                appLoggerService.LogInfo($"Changing intrinsic correction for serials {string.Join(", ", eligibleDevices.Select(x => x.SerialNumber))}");
 
                 var time = TimeSpan.FromSeconds(0);
                 var tic = TimeSpan.FromSeconds(1);
