@@ -101,7 +101,7 @@ public static class ViewModelBinder
 
         switch (element)
         {
-            case ButtonBase button when type.GetMethod(name) != null:
+            case ButtonBase button when type.GetMethod(name, Type.EmptyTypes) != null:
                 button.Click += (_, _) => Invoke(viewModel, name, Array.Empty<object>());
                 if (type.GetProperty("Can" + name) != null) BindTo(UIElement.IsEnabledProperty, "Can" + name);
                 break;
@@ -125,14 +125,14 @@ public static class ViewModelBinder
                 {
                     BindTo(Selector.SelectedItemProperty, selected, BindingMode.TwoWay);
                 }
-                if (items.ItemTemplate == null && items.DisplayMemberPath == "")
-                {
-                    items.ItemTemplate = ViewTemplate();
-                }
                 if (items is TabControl tabs && tabs.ContentTemplate == null)
                 {
                     tabs.ContentTemplate = ViewTemplate();
-                    tabs.ItemTemplate = HeaderTemplate();
+                    tabs.ItemTemplate ??= HeaderTemplate();
+                }
+                else if (items.ItemTemplate == null && items.DisplayMemberPath == "" && !IsPlainItem(property.PropertyType))
+                {
+                    items.ItemTemplate = ViewTemplate();
                 }
                 break;
             case ContentControl when property != null:
@@ -143,6 +143,14 @@ public static class ViewModelBinder
 
     private static string Singular(string name) =>
         name.EndsWith("ies") ? name[..^3] + "y" : name.EndsWith("s") ? name[..^1] : name;
+
+    /// <summary>Whether a collection's items are plain values (enums, strings, numbers) that have no view.</summary>
+    private static bool IsPlainItem(Type collectionType)
+    {
+        Type item = collectionType.GetInterfaces().Append(collectionType)
+            .FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0];
+        return item != null && (item.IsEnum || item.IsPrimitive || item == typeof(string) || item == typeof(decimal));
+    }
 
     private static DataTemplate ViewTemplate()
     {

@@ -30,6 +30,8 @@ public class JSBootstrapper : BootstrapperBase
         Container.Singleton<AppLoggerService>();
         Container.Singleton<ScanServerLogService>();
         Container.Singleton<JsToolBarViewModel>();
+        // Building the logger configures NLog before any view model logs or reads its rules.
+        Container.GetInstance<AppLoggerService>();
         var viewModels = (Assembly.GetEntryAssembly() ?? GetType().Assembly).GetTypes()
             .Where(t => t.IsClass && !t.IsAbstract && t.Name.EndsWith("ViewModel", StringComparison.Ordinal));
         foreach (var type in viewModels)
