@@ -133,18 +133,15 @@ public class ScanHead : IDisposable
         RequireConnection();
         NotWhileScanning();
         if (!Cameras.Contains(camera)) throw new ArgumentException($"Scan head {SerialNumber} has no camera {camera}");
-        if (laser != null && !CameraLaserPairs.Contains(new CameraLaserPair(camera, laser.Value)))
-        {
-            throw new ArgumentException($"Camera {camera} does not see laser {laser}");
-        }
         int rows = (int)Specification.MaxCameraRows, columns = (int)Specification.MaxCameraColumns;
         var data = new byte[rows * columns];
         byte background = (byte)Math.Min(200, exposureUs / 1000);
         Array.Fill(data, background);
         var peaks = new ImagePeak[columns];
-        if (laser != null && laserOnTimeUs > 0)
+        if (laser != null && laserOnTimeUs > 0 && CameraLaserPairs.Contains(new CameraLaserPair(camera, laser.Value)))
         {
             // The board is level, so its line lies on one row; brighter for a longer laser-on time.
+            // A camera that does not see the laser gives an image without the line.
             int row = rows / 2 + ((int)camera - 1) * 40 + (int)laser.Value * 8;
             int brightness = (int)Math.Min(255, 40 + laserOnTimeUs / 4);
             for (int c = 0; c < columns; c++)
@@ -236,7 +233,7 @@ public class ScanHead : IDisposable
 
     internal void ResetProfiles() => profilesTaken = 0;
 
-    /// <summary>The board at height 10 (inches, or the same in mm) seen by one pair.</summary>
+    /// <summary>The board at height 10 (inches, or the same in mm) seen by one pair; its camera points are in thousandths.</summary>
     private IProfile MakeProfile(CameraLaserPair pair)
     {
         int step = system.Format switch
@@ -247,7 +244,7 @@ public class ScanHead : IDisposable
         };
         bool brightness = system.Format is DataFormat.XYBrightnessFull or DataFormat.XYBrightnessHalf or DataFormat.XYBrightnessQuarter;
         int columns = (int)Specification.MaxCameraColumns / step;
-        double scale = system.Scale, from = pair.Camera == Camera.A ? -15 : -5;
+        double scale = system.Scale * AlignmentParameters.CameraUnitsPerMillUnit, from = pair.Camera == Camera.A ? -15 : -5;
         var alignment = alignments[pair];
         var window = windows[pair];
         var points = new Point2D[columns];

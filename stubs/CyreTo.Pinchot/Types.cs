@@ -102,18 +102,21 @@ public class AlignmentParameters
 
     private int Sign => Orientation == ScanHeadOrientation.CableIsUpstream ? -1 : 1;
 
-    /// <summary>Mirrors X for a cable upstream, rotates by Roll, then shifts.</summary>
+    /// <summary>Camera points are in thousandths of the mill unit.</summary>
+    internal const double CameraUnitsPerMillUnit = 1000;
+
+    /// <summary>Scales to the mill unit, mirrors X for a cable upstream, rotates by Roll, then shifts.</summary>
     public Point2D CameraToMill(Point2D p)
     {
-        double r = Roll * Math.PI / 180, x = p.X * Sign;
-        return new Point2D(x * Math.Cos(r) - p.Y * Math.Sin(r) + ShiftX, x * Math.Sin(r) + p.Y * Math.Cos(r) + ShiftY, p.Brightness);
+        double r = Roll * Math.PI / 180, x = p.X * Sign / CameraUnitsPerMillUnit, y = p.Y / CameraUnitsPerMillUnit;
+        return new Point2D(x * Math.Cos(r) - y * Math.Sin(r) + ShiftX, x * Math.Sin(r) + y * Math.Cos(r) + ShiftY, p.Brightness);
     }
 
     /// <summary>The inverse of <see cref="CameraToMill"/>.</summary>
     public Point2D MillToCamera(Point2D p)
     {
         double r = Roll * Math.PI / 180, dx = p.X - ShiftX, dy = p.Y - ShiftY;
-        return new Point2D((dx * Math.Cos(r) + dy * Math.Sin(r)) * Sign, -dx * Math.Sin(r) + dy * Math.Cos(r), p.Brightness);
+        return new Point2D((dx * Math.Cos(r) + dy * Math.Sin(r)) * Sign * CameraUnitsPerMillUnit, (-dx * Math.Sin(r) + dy * Math.Cos(r)) * CameraUnitsPerMillUnit, p.Brightness);
     }
 }
 

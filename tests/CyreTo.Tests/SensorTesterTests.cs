@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CyreTo.Tests;
 
-/// <summary>Q4, Q7, Q8: the plain logic of SensorTester (WPF itself does not run here).</summary>
+/// <summary>Q4, Q6, Q7, Q8: the plain logic of SensorTester (WPF itself does not run here).</summary>
 public class SensorTesterTests
 {
     private sealed class PointsProfile : IProfile
@@ -50,11 +50,36 @@ public class SensorTesterTests
         File.WriteAllText(path, "# nothing\n");
         Assert.Null(AlignmentFixtureReader.ReadFromFile(path));
         File.WriteAllText(path, "square 1 2 3\n");
-        Assert.Throws<ArgumentException>(() => AlignmentFixtureReader.ReadFromFile(path));
+        Assert.Null(AlignmentFixtureReader.ReadFromFile(path));
+        File.WriteAllText(path, "line 0 0 10\n");
+        Assert.Null(AlignmentFixtureReader.ReadFromFile(path));
+        Assert.Null(AlignmentFixtureReader.ReadFromFile(path + ".missing"));
         Assert.Throws<ArgumentException>(() => new LineFeature("line 0 0 10"));
         Assert.Throws<ArgumentException>(() => new LineFeature("line 0 zero 10 0"));
         Assert.Throws<ArgumentException>(() => new CircleFeature("circle 1 2"));
         Assert.Throws<ArgumentException>(() => new CircleFeature("circle 1 2 r"));
+
+        // A head aligned at shift Y 2 sees the board at mill Y 12: its refreshed profiles lie on a fixture line there.
+        var (system, head) = Heads.Connected(7009, "JS50WX");
+        head.SetAlignment(0, 0, 2);
+        system.ClearPhaseTable();
+        foreach (var camera in head.Cameras)
+        {
+            system.AddPhase();
+            system.AddPhaseElement(head.ID, camera);
+        }
+        system.StartScanning(system.GetMinScanPeriod());
+        var profiles = head.Cameras.Select(_ => head.TakeNextProfile()).ToDictionary(p => new CameraLaserPair(p.Camera, p.Laser));
+        system.StopScanning();
+        IoC.GetInstance = (_, _) => null;
+        var alignment = new AutoAlignmentViewModel(new MvvmDialogs.DialogService(), new EventAggregator()) { ScanHead = head };
+        alignment.Configure();
+        alignment.AlignmentFixture = new AlignmentFixture(new[] { new LineFeature(-30, 12, 30, 12) });
+        alignment.CurrentProfiles = profiles;
+        Assert.Equal(0, alignment.Cvm.AutoAlignmentValues.Error, 6);
+        alignment.ChangeOffset(0, 1);
+        Assert.Equal(1, alignment.Cvm.AutoAlignmentValues.Error, 6);
+        system.Dispose();
     }
 
     private static ScanHead AddHead(ScanSystem system, PhaseEditorViewModel editor, uint serial, uint id)
@@ -121,6 +146,49 @@ public class SensorTesterTests
         editor.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         await events.PublishOnUIThreadAsync(new AutoAlignmentViewModel(new MvvmDialogs.DialogService(), events));
         Assert.Equal(new[] { "ShiftX", "ShiftY", "Roll", "Orientation" }, changed);
+    }
+
+    /// <summary>The dispatcher's way: work queued for the UI thread runs only when the test lets it.</summary>
+    private sealed class QueuedUiThread : DefaultPlatformProvider
+    {
+        private readonly System.Collections.Concurrent.ConcurrentQueue<System.Action> queue = new();
+
+        public override void BeginOnUIThread(System.Action action) => queue.Enqueue(action);
+
+        public override Task OnUIThreadAsync(Func<Task> action)
+        {
+            var done = new TaskCompletionSource();
+            queue.Enqueue(async () => { await action(); done.SetResult(); });
+            return done.Task;
+        }
+
+        public void RunQueued()
+        {
+            while (queue.TryDequeue(out var action)) action();
+        }
+    }
+
+    [Fact]
+    public void ApplyToAllCopiesTheAlignmentToEveryHead()
+    {
+        Heads.UseNetwork((7007, "JS50WX", "16.2.3"), (7008, "JS50WX", "16.2.3"));
+        var ui = new QueuedUiThread();
+        PlatformProvider.Current = ui;
+        try
+        {
+            var events = new EventAggregator();
+            var scanSystem = new ScanSystemViewModel(null, null, events);
+            var edited = scanSystem.ScanSystem.CreateScanHead(7007, 0);
+            var other = scanSystem.ScanSystem.CreateScanHead(7008, 1);
+            edited.SetAlignment(0, 0, 2);
+            new EditAlignmentViewModel(events, null) { ScanHead = edited }.SetAlignmentAll();
+            ui.RunQueued();
+            Assert.Equal(2, other.Alignments.First().Value.ShiftY);
+        }
+        finally
+        {
+            PlatformProvider.Current = new DefaultPlatformProvider();
+        }
     }
 
     private sealed class ImageSink : IHandle<IList<CameraImage>>

@@ -69,6 +69,11 @@ public class ToolingTests
         using var cts = new CancellationTokenSource();
         Assert.Throws<OperationCanceledException>(() => head.GetImages(5, 500, Laser.Laser1, 400, cts.Token, _ => cts.Cancel()));
         system.Dispose();
+
+        // A head with several lasers: every camera gives an image, only the one that sees the laser its line.
+        var (x6System, x6) = Heads.Connected(2004, "JS50X6B20", "17.0.0");
+        Assert.Equal(new[] { (Camera.A, false), (Camera.B, true) }, x6.GetImages(500, Laser.Laser1, 400).Select(i => (i.Camera, i.GetPeak(0) != null)));
+        x6System.Dispose();
     }
 
     [Fact]

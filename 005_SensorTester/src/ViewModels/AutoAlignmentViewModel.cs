@@ -336,6 +336,7 @@ namespace SensorTester.ViewModels
                             }
                             catch (OperationCanceledException)
                             {
+                                ScanSystem.StopScanning();
                                 break;
                             }
 

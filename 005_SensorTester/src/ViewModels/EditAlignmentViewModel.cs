@@ -191,12 +191,12 @@ namespace SensorTester.ViewModels
             Log.Error(message);
         }
 
-        public void SetAlignmentAll()
+        public async Task SetAlignmentAll()
         {
-            // The flag is true only while the synchronous publish runs, letting handlers tell
-            // apply-to-all apart from an ordinary edit.
+            // The flag is true until every handler has run, letting handlers tell apply-to-all
+            // apart from an ordinary edit.
             SaveAllRequest = true;
-            eventAggregator.PublishOnCurrentThreadAsync(this);
+            await eventAggregator.PublishOnCurrentThreadAsync(this);
             SaveAllRequest = false;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows;
 using Caliburn.Micro;
 using CyreTo.Pinchot;
@@ -219,12 +220,12 @@ namespace SensorTester.ViewModels
 
         private void OnMaxLaserOnChanged() => MaxLaserOnChanged?.Invoke(this, EventArgs.Empty);
 
-        public void SetConfigurationAll()
+        public async Task SetConfigurationAll()
         {
-            // True only during the synchronous publish so handlers can tell apply-to-all from a
-            // single edit.
+            // The flag is true until every handler has run, letting handlers tell apply-to-all
+            // apart from an ordinary edit.
             SaveAllRequest = true;
-            eventAggregator.PublishOnCurrentThreadAsync(this);
+            await eventAggregator.PublishOnCurrentThreadAsync(this);
             SaveAllRequest = false;
         }
 

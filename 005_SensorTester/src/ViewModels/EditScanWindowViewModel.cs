@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Linq;
 using System.Windows;
 using Caliburn.Micro;
@@ -179,12 +180,12 @@ namespace SensorTester.ViewModels
             Log.Error(message);
         }
 
-        public void SetWindowAll()
+        public async Task SetWindowAll()
         {
-            // True only during the synchronous publish so handlers can tell apply-to-all from a
-            // single edit.
+            // The flag is true until every handler has run, letting handlers tell apply-to-all
+            // apart from an ordinary edit.
             SaveAllRequest = true;
-            eventAggregator.PublishOnCurrentThreadAsync(this);
+            await eventAggregator.PublishOnCurrentThreadAsync(this);
             SaveAllRequest = false;
         }
 

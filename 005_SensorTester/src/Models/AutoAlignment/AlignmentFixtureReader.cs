@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -11,21 +12,30 @@ namespace SensorTester.Models.AutoAlignment
     public static class AlignmentFixtureReader
     {
         /// <summary>
-        /// Reads the fixture in <paramref name="path"/>; null when the file holds no feature.
+        /// Reads the fixture in <paramref name="path"/>; null when the file is missing, holds no
+        /// feature, or has a line of an unknown kind or a malformed one.
         /// </summary>
-        /// <exception cref="ArgumentException">A line names an unknown kind or is malformed.</exception>
         public static AlignmentFixture ReadFromFile(string path)
         {
-            var features = File.ReadLines(path)
-                .Select(line => line.Trim())
-                .Where(line => line.Length > 0 && !line.StartsWith('#'))
-                .Select(line => line.Split(' ', '\t')[0].ToLowerInvariant() switch
-                {
-                    "line" => (IAlignmentFeature)new LineFeature(line),
-                    "circle" => new CircleFeature(line),
-                    _ => throw new ArgumentException($"Unknown feature kind in line \"{line}\".")
-                })
-                .ToList();
+            if (!File.Exists(path)) return null;
+            List<IAlignmentFeature> features;
+            try
+            {
+                features = File.ReadLines(path)
+                    .Select(line => line.Trim())
+                    .Where(line => line.Length > 0 && !line.StartsWith('#'))
+                    .Select(line => line.Split(' ', '\t')[0].ToLowerInvariant() switch
+                    {
+                        "line" => (IAlignmentFeature)new LineFeature(line),
+                        "circle" => new CircleFeature(line),
+                        _ => throw new ArgumentException($"Unknown feature kind in line \"{line}\".")
+                    })
+                    .ToList();
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
             return features.Count == 0 ? null : new AlignmentFixture(features);
         }
     }
