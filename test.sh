@@ -57,11 +57,14 @@ local_enable=NO
 write_enable=NO
 anon_root=$FTPDIR
 no_anon_password=YES
-background=YES
+background=NO
 secure_chroot_dir=/var/run/vsftpd/empty
 CONF
-pkill -x vsftpd || true
-/usr/sbin/vsftpd /tmp/cyreto-vsftpd.conf
+# Only the vsftpd that this command started before is stopped: its pid is noted.
+FTPPID=/tmp/cyreto-vsftpd.pid
+[ -f "$FTPPID" ] && kill "$(cat "$FTPPID")" 2>/dev/null && sleep 1 || true
+/usr/sbin/vsftpd /tmp/cyreto-vsftpd.conf > /dev/null 2>&1 < /dev/null &
+echo $! > "$FTPPID"
 
 dotnet build CyreTo.sln -c Release
 dotnet test tests/CyreTo.Tests/CyreTo.Tests.csproj -c Release --no-build

@@ -114,11 +114,22 @@ public class HeadServiceTests
         File.WriteAllText(log, "second run\n");
         JSLogger.CaptureScanHeadLog("4006");
         await StandIns.Eventually(() => Task.FromResult(JSLogger.GetScanHeadLogContent("4006") ?? ""), c => c.Contains("second run"));
+        // Capturing again without a stop replaces the running capture: only the new one goes on.
+        await Task.Delay(1100);
+        JSLogger.CaptureScanHeadLog("4006");
+        await Task.Delay(700);
+        File.AppendAllText(log, "third run\n");
+        await StandIns.Eventually(() => Task.FromResult(JSLogger.GetScanHeadLogContent("4006")), c => c.Contains("third run"));
+        await Task.Delay(1200);
         JSLogger.StopScanHeadLogCapture("4006");
         await Task.Delay(700);
         File.AppendAllText(log, "after stop\n");
         await Task.Delay(1200);
         Assert.DoesNotContain("after stop", JSLogger.GetScanHeadLogContent("4006"));
+        string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JS50Logs", "CyreTo.Tests", "server_logs");
+        string[] files = Directory.GetFiles(logs, "ScanHead_4006_*").Order().ToArray();
+        Assert.DoesNotContain("third run", File.ReadAllText(files[^2]));
+        Assert.Contains("third run", File.ReadAllText(files[^1]));
         JSLogger.Cleanup();
     }
 

@@ -91,6 +91,9 @@ public class MacAndUpdateTests
         string update = await generator.GenerateUpdateAsync(version, p => progress.Add((p.Current, p.Total)));
 
         Assert.Equal(new (long, long)[] { (0, 2), (1, 2), (2, 2), (2, 2) }, progress);
+        progress.Clear();
+        await generator.GenerateUpdateAsync(version, p => progress.Add((p.Current, p.Total)));
+        Assert.Equal(new (long, long)[] { (0, 2), (1, 2), (2, 2), (2, 2) }, progress);
         var entries = new Dictionary<string, string>();
         using (var tar = new TarReader(new GZipStream(File.OpenRead(update), CompressionMode.Decompress)))
         {

@@ -57,8 +57,13 @@ public class NaniTests
     public async Task ReportPostsReachTheirEndpointsWithTheirBodies()
     {
         using var nani = Service(StandIns.NaniKey);
-        var mapMan = JsonDocument.Parse((await nani.PostMapManReport("77", true, new MappleModel())).Content).RootElement;
-        Assert.Equal(("77", true, JsonValueKind.Object), (mapMan.GetProperty("serial_number").GetString(), mapMan.GetProperty("passed").GetBoolean(), mapMan.GetProperty("mapple_model").ValueKind));
+        string modelFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "mapple-model.json");
+        File.WriteAllText(modelFile, "{\"model\":\"X6B\",\"version\":3,\"pairs\":[\"A1\",\"B2\"]}");
+        var model = JsonSerializer.Deserialize<MappleModel>(File.ReadAllText(modelFile));
+        var mapMan = JsonDocument.Parse((await nani.PostMapManReport("77", true, model)).Content).RootElement;
+        var sent = mapMan.GetProperty("mapple_model");
+        Assert.Equal(("77", true, "X6B", 3, "B2"), (mapMan.GetProperty("serial_number").GetString(), mapMan.GetProperty("passed").GetBoolean(),
+            sent.GetProperty("model").GetString(), sent.GetProperty("version").GetInt32(), sent.GetProperty("pairs")[1].GetString()));
 
         var mappler = JsonDocument.Parse((await nani.PostMapplerReport("data", 77, "1.0", new() { [0] = 5 }, new() { [1] = "40 C" }, "2.0", "dir")).Content).RootElement;
         Assert.Equal(("data", 77u, "40 C"), (mappler.GetProperty("mapple_data").GetString(), mappler.GetProperty("serial").GetUInt32(), mappler.GetProperty("temperatures").GetProperty("1").GetString()));

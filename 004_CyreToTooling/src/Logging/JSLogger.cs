@@ -493,7 +493,8 @@ namespace CyreTo.Tooling.Logging
             // through the catch blocks in PollServerLog.
             _ = Task.Run(() => PollServerLog(log, copyToNimbus), log.Cts.Token);
 
-            // A new capture replaces an earlier one of the same serial number.
+            // A new capture replaces an earlier one of the same serial number, which is stopped.
+            scanHeadLogList.Find(x => x.SerialNumber == serialNumber)?.Cts.Cancel();
             scanHeadLogList.RemoveAll(x => x.SerialNumber == serialNumber);
             scanHeadLogList.Add(log);
         }

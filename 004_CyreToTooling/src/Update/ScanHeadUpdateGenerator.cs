@@ -59,7 +59,6 @@ public sealed partial class ScanHeadUpdateGenerator : UpdateGenerator
 
         var files = FtpService.GetListing(version.FtpPath).Where(i => i.Type == FtpObjectType.File).ToList();
         string work = Directory.CreateTempSubdirectory("update-").FullName;
-        progressCurrent = 0;
         BeginProgressUpdate(progressCallback, files.Count);
         foreach (FtpListItem file in files)
         {

@@ -74,11 +74,11 @@ public abstract partial class UpdateGenerator : IDisposable
     }
 
     /// <summary>
-    /// Only the total is set here; progressCurrent is left at whatever value it already holds on
-    /// this instance.
+    /// Starts a new count at 0 of <paramref name="total"/>.
     /// </summary>
     private protected void BeginProgressUpdate(UpdateProgressCallback? cb, int total)
     {
+        progressCurrent = 0;
         progressTotal = total;
         cb?.Invoke(new UpdateProgress
         {
