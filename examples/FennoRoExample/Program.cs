@@ -2,7 +2,7 @@
 using FennoRo.TeamCity;
 
 using var client = new TCClient();
-client.RequestMappleGeneration(1234, DateTime.Today.ToString("yyyyMMdd"), "example");
+await client.RequestMappleGeneration(1234, DateTime.Today.ToString("yyyyMMdd"), "example");
 await Task.Delay(500);
 foreach (TCBuildInfo build in await client.GetQueuedMappleBuildsAsync())
 {

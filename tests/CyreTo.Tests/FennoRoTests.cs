@@ -19,8 +19,8 @@ public class FennoRoTests
     {
         using var client = new TCClient();
         uint serial = (uint)Random.Shared.Next(100000, 999999);
-        client.RequestMappleGeneration(serial, DateTime.Today.ToString("yyyyMMdd"), "tag");
-        client.RequestMapManMappleGeneration(serial, DateTime.Today.ToString("yyyyMMdd"));
+        await client.RequestMappleGeneration(serial, DateTime.Today.ToString("yyyyMMdd"), "tag");
+        await client.RequestMapManMappleGeneration(serial, DateTime.Today.ToString("yyyyMMdd"));
 
         var queued = await StandIns.Eventually(client.GetQueuedMappleBuildsAsync, q => q.Count() >= 2);
         Assert.All(queued, b => Assert.Equal(("?", TCBuildState.Queued, "Queued"), (b.Number, b.State, b.StatusText)));
@@ -40,7 +40,7 @@ public class FennoRoTests
     public async Task BuildWithBadDateFailsWithItsStatusTextCutAtSemicolon()
     {
         using var client = new TCClient();
-        client.RequestMapManMappleGeneration(1, "2026-13-45");
+        await client.RequestMapManMappleGeneration(1, "2026-13-45");
         var builds = await StandIns.Eventually(client.GetMappleBuildsAsync, l => l.Any(b => b.State == TCBuildState.Failed));
         Assert.Equal("Invalid date", builds.First(b => b.State == TCBuildState.Failed).StatusText);
     }
@@ -59,6 +59,9 @@ public class FennoRoTests
         {
             using var client = new TCClient();
             await Assert.ThrowsAsync<TCException>(client.GetQueuedMappleBuildsAsync);
+            // A refused build request reaches the caller, which awaits it.
+            await Assert.ThrowsAsync<TCException>(() => client.RequestMappleGeneration(1, "20261214", "tag"));
+            await Assert.ThrowsAsync<TCException>(() => client.RequestMapManMappleGeneration(1, "20261214"));
         }
         finally
         {

@@ -178,7 +178,7 @@ namespace FennoRo.TeamCity
         /// <param name="serial">Serial number of the scan head</param>
         /// <param name="date">valid yyyyMMdd format date string</param>
         /// <param name="tag">Tag to attach to the generated mapple</param>
-        public async void RequestMappleGeneration(uint serial, string date, string tag)
+        public async Task RequestMappleGeneration(uint serial, string date, string tag)
         {
             string input =
             "<build branchName=\"master\"><buildType id=\"Fawkes_GenerateMappleFilesJulia\"/><properties>" +
@@ -206,7 +206,7 @@ namespace FennoRo.TeamCity
         /// </summary>
         /// <param name="serial">Serial number of the scan head</param>
         /// <param name="date">valid yyyyMMdd format date string</param>
-        public async void RequestMapManMappleGeneration(uint serial, string date)
+        public async Task RequestMapManMappleGeneration(uint serial, string date)
         {
             string input =
             "<build branchName=\"master\"><buildType id=\"Fawkes_GenerateMappleFilesMapMan\"/><properties>" +
