@@ -1,6 +1,6 @@
-// Stand-in for the Nani report API (http://reports.example/api/...), as far as NaniService uses
+// Stand-in for the Nani report API (https://reports.example/api/...), as far as NaniService uses
 // it: report posts are stored in memory, a programmer report makes its unit known, and the units
-// can be looked up by serial number. Every request needs "Authorization: Token <key>".
+// can be looked up by serial number. Every request needs "Authorization: Token <key>", over HTTPS.
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -65,5 +65,5 @@ public class NaniStandIn
         });
     }
 
-    private bool Authorized(HttpContext context) => context.Request.Headers.Authorization.ToString() == "Token " + key;
+    private bool Authorized(HttpContext context) => context.Request.IsHttps && context.Request.Headers.Authorization.ToString() == "Token " + key;
 }

@@ -15,7 +15,7 @@ public static class Program
         string naniKey = args.Length > 1 ? args[1] : "nani-key";
         string headFiles = args.Length > 2 ? args[2] : "head-files";
         var app = StandInHost.Build(port, naniKey, headFiles, TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(20));
-        Console.WriteLine($"Stand-ins listening on http://127.0.0.1:{port}/ (use it as http_proxy)");
+        Console.WriteLine($"Stand-ins listening on http://127.0.0.1:{port}/ (use it as http_proxy and https_proxy)");
         app.Run();
     }
 }

@@ -66,11 +66,12 @@ public class HeadServiceTests
     [Fact]
     public async Task JSLoggerCaptureFollowsAppendedLinesAndRotation()
     {
-        string log = HeadLog("4002", "one\ntwo\n");
+        string log = HeadLog("4002", "one\ntwo\npar");
         JSLogger.SetupLogging(backUpToNimbus: false);
         JSLogger.CaptureScanHeadLog("4002");
         await StandIns.Eventually(() => Task.FromResult(JSLogger.GetScanHeadLogContent("4002") ?? ""), c => c.Contains("two"));
-        File.AppendAllText(log, "three\n");
+        // The line still being written at the start is written once it is complete; a blank line is kept.
+        File.AppendAllText(log, "tial\n\nthree\n");
         await StandIns.Eventually(() => Task.FromResult(JSLogger.GetScanHeadLogContent("4002")), c => c.Contains("three"));
         await Task.Delay(700);
         File.WriteAllText(log, "new\n");
@@ -79,7 +80,7 @@ public class HeadServiceTests
         JSLogger.StopScanHeadLogCapture("4002");
         string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "JS50Logs", "CyreTo.Tests", "server_logs");
         string captured = File.ReadAllText(Directory.GetFiles(logs, "ScanHead_4002_*").OrderBy(File.GetLastWriteTime).Last());
-        Assert.Matches("one\ntwo\nthree\n-{60}\nnew\n", captured);
+        Assert.Matches("^one\ntwo\npartial\n\nthree\n-{60}\nnew\n$", captured);
         JSLogger.Cleanup();
     }
 

@@ -22,9 +22,8 @@ public static class ScanHeadSshClientExtensions {
         // means none were found or the command failed.
         SshCommandResult r = await sshClient.RunSshCommandAsync ($"find {ScanHeadMapplesPath} | grep -E '{MappleExtension}|{MappleModelFile}'").ConfigureAwait (false);
         if (r.ExitStatus == 0) {
-            // Split with no arguments splits on any whitespace, so paths containing spaces come
-            // back broken into pieces.
-            results = r.Result.Trim ().Split ();
+            // One path per line, so paths containing spaces stay whole.
+            results = r.Result.Trim ().Split ('\n');
         }
         return results;
     }
@@ -85,7 +84,7 @@ public static class ScanHeadSshClientExtensions {
         string[] results = [];
         SshCommandResult r = await sshClient.RunSshCommandAsync ($"ls {ScanHeadMapplesPath}/*" + MappleExtension).ConfigureAwait (false); 
         if (r.ExitStatus == 0) {
-            results = r.Result.Trim ().Split ();
+            results = r.Result.Trim ().Split ('\n');
         }
 
         // Success means the head holds exactly as many .mapple files as were uploaded, so files

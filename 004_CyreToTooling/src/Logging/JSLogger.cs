@@ -419,10 +419,11 @@ namespace CyreTo.Tooling.Logging
 
                 // Write what we have so far to the file
                 string[] lines = scanHeadLog.Content.Split('\n');
-                // Points at the segment after the last newline; it is empty when the log ends with
-                // a newline, which starts a wait-and-poll cycle.
+                // Points at the segment after the last newline: empty when the log ends with a
+                // newline, else a line still being written, which is written once it is complete.
+                // Either starts a wait-and-poll cycle.
                 int lineNum = lines.Length - 1;
-                await writer.WriteAsync(scanHeadLog.Content).ConfigureAwait(false);
+                await writer.WriteAsync(scanHeadLog.Content[..(scanHeadLog.Content.LastIndexOf('\n') + 1)]).ConfigureAwait(false);
 
                 // Wait for more lines to come in; if the log has fewer lines than already seen, it was rotated so start it over
                 while (!scanHeadLog.Cts.Token.IsCancellationRequested)
@@ -430,7 +431,7 @@ namespace CyreTo.Tooling.Logging
                     // Content is re-fetched every cycle and lineNum is never reset except on
                     // rotation, so lines already written are never written again.
                     string line = lines[lineNum];
-                    if (string.IsNullOrEmpty(line))     // No new content, we need to wait in case there is a rotation
+                    if (lineNum == lines.Length - 1)     // No new complete line, we need to wait in case there is a rotation
                     {
                         await writer.FlushAsync().ConfigureAwait(false);    // Flush the leftover line
                         await Task.Delay(500, scanHeadLog.Cts.Token).ConfigureAwait(false);
@@ -440,7 +441,7 @@ namespace CyreTo.Tooling.Logging
                         lines = scanHeadLog.Content.Split('\n');
                         // A shorter log is treated as rotated: a separator line is written and
                         // reading restarts from the first line of the new log.
-                        if (lines.Length < lineNum)     // scanhead log rotations are compressed, but we want ungrouped text lines, so here we append "---" in between to delineate where a new log begins
+                        if (lines.Length <= lineNum)     // scanhead log rotations are compressed, but we want ungrouped text lines, so here we append "---" in between to delineate where a new log begins
                         {
                             await writer.WriteLineAsync("------------------------------------------------------------").ConfigureAwait(false);
                             lineNum = 0;

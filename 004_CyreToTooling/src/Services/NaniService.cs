@@ -22,7 +22,7 @@ public class NaniService : IDisposable
     /// <summary>
     /// The Nani URL base.
     /// </summary>
-    private const string NaniBaseUrl = "http://reports.example/";
+    private const string NaniBaseUrl = "https://reports.example/";
 
     private readonly AppLoggerService? _appLoggerService;
     private readonly string _naniKey;

@@ -41,7 +41,7 @@ public class ScanServerLogService
         }
         
         using var sshClient = new ScanHeadSshClient(logTracker.Head);
-        await using var writer = new StreamWriter(baseFilePath) { AutoFlush = false };
+        await using var writer = saveToFile ? new StreamWriter(baseFilePath) { AutoFlush = false } : StreamWriter.Null;
         try
         {
             sshClient.Connect();
@@ -76,9 +76,10 @@ public class ScanServerLogService
         }
         finally
         {
+            // The stream is closed first, so no callback writes while the file is flushed.
+            sshClient.Disconnect();
             if (saveToFile)
                 await writer.FlushAsync().ConfigureAwait(true);
-            sshClient.Disconnect();
 
             // Save log to the backup share
             if (createBackup && copyToNimbus)

@@ -68,6 +68,7 @@ public class ScanHeadSshClient : IDisposable
     private bool disposed;
     private readonly string serialNumber;
     private ScanHeadVersionInformation fwVersion;
+    private readonly Decoder shellDecoder = Encoding.UTF8.GetDecoder();
     
     /// <summary>
     /// This event is raised from DataReceived, and StreamDataReceivedEvent exposes it publicly.
@@ -259,6 +260,10 @@ public class ScanHeadSshClient : IDisposable
         {
             throw new InvalidOperationException("General exception: " + e.Message);
         }
+        finally
+        {
+            command?.Dispose();
+        }
     }
 
     /// <summary>
@@ -363,9 +368,9 @@ public class ScanHeadSshClient : IDisposable
             return;
         }
 
-        // IsConnected requires both clients, but only SSH is connected here. The keep-alive is set
+        // Only SSH is needed here, so it is connected unless it already is. The keep-alive is set
         // only on this path.
-        if (!IsConnected())
+        if (!sshClient.IsConnected)
         {
             sshClient.Connect();
             sshClient.KeepAliveInterval = TimeSpan.FromMinutes(1);
@@ -407,8 +412,11 @@ public class ScanHeadSshClient : IDisposable
 
     private void DataReceived(object? sender, ShellDataEventArgs e)
     {
-        // Chunks are passed on whole, so line breaks at chunk edges are kept.
-        var s = Encoding.UTF8.GetString(e.Data);
+        // Chunks are passed on whole, so line breaks at chunk edges are kept; the decoder holds a
+        // character split across chunks until its last byte arrives.
+        var chars = new char[shellDecoder.GetCharCount(e.Data, 0, e.Data.Length)];
+        shellDecoder.GetChars(e.Data, 0, e.Data.Length, chars, 0);
+        var s = new string(chars);
         StreamDataReceived?.Invoke(this, s);
     }
 }
