@@ -40,8 +40,12 @@ public class SensorTesterTests
     public void FixtureFileScoresPointsOnItsFeatures()
     {
         string path = Path.GetTempFileName();
-        File.WriteAllText(path, "# fixture\nline 0 0 10 0\n\ncircle 20 0 5\n");
+        File.WriteAllText(path, "# fixture\nline 0 0 10.0 0\n\ncircle 20 0 5.0\n");
+        // The file's dots are decimal points on a machine whose culture writes a comma.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         var fixture = AlignmentFixtureReader.ReadFromFile(path);
+        System.Globalization.CultureInfo.CurrentCulture = culture;
         Assert.Equal(2, fixture.Features.Count);
         Assert.Equal(0, fixture.GetError(new[] { new Point2D(5, 0, 0), new Point2D(2, 0, 0), new Point2D(25, 0, 0) }), 9);
         Assert.Equal(Math.Sqrt((9 + 1) / 2.0), fixture.GetError(new[] { new Point2D(5, 3, 0), new Point2D(20, 6, 0) }), 9);
@@ -72,7 +76,12 @@ public class SensorTesterTests
         var profiles = head.Cameras.Select(_ => head.TakeNextProfile()).ToDictionary(p => new CameraLaserPair(p.Camera, p.Laser));
         system.StopScanning();
         IoC.GetInstance = (_, _) => null;
-        var alignment = new AutoAlignmentViewModel(new MvvmDialogs.DialogService(), new EventAggregator()) { ScanHead = head };
+        var alignment = new AutoAlignmentViewModel(new MvvmDialogs.DialogService(), new EventAggregator());
+        var changed = new HashSet<string>();
+        alignment.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        alignment.ScanHead = head;
+        // The head gates refresh, orientation and reset, so their guards are raised again.
+        Assert.Subset(changed, new HashSet<string> { "CanUpdateProfile", "CanSetOrientation", "CanResetValues" });
         alignment.Configure();
         alignment.AlignmentFixture = new AlignmentFixture(new[] { new LineFeature(-30, 12, 30, 12) });
         alignment.CurrentProfiles = profiles;

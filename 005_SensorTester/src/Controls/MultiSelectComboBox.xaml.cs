@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -60,7 +61,7 @@ public partial class MultiSelectComboBox
         {
             this.SetValue(SelectedItemsProperty, value);
             this.SelectNodes();
-            value.CollectionChanged += (_, _) => this.DisplayInControl();
+            value.CollectionChanged += (_, _) => this.UpdateSelection();
         }
     }
 
@@ -87,12 +88,12 @@ public partial class MultiSelectComboBox
 
         if (e.OldValue is ObservableDictionary<string, Tuple<uint, CyreTo.Pinchot.Camera, CyreTo.Pinchot.Laser>> oldValue)
         {
-            oldValue.CollectionChanged -= (_, _) => control.DisplayInControl();
+            oldValue.CollectionChanged -= control.ItemsSource_CollectionChanged;
         }
 
         if (e.NewValue is ObservableDictionary<string, Tuple<uint, CyreTo.Pinchot.Camera, CyreTo.Pinchot.Laser>> newValue)
         {
-            newValue.CollectionChanged += (_, _) => control.DisplayInControl();
+            newValue.CollectionChanged += control.ItemsSource_CollectionChanged;
         }
 
         control.DisplayInControl();
@@ -104,16 +105,20 @@ public partial class MultiSelectComboBox
 
         if (e.OldValue is ObservableCollection<string> oldValue)
         {
-            oldValue.CollectionChanged -= (_, _) => control.UpdateSelection();
+            oldValue.CollectionChanged -= control.SelectedItems_CollectionChanged;
         }
 
         if (e.NewValue is ObservableCollection<string> newValue)
         {
-            newValue.CollectionChanged += (_, _) => control.UpdateSelection();
+            newValue.CollectionChanged += control.SelectedItems_CollectionChanged;
         }
 
         control.UpdateSelection();
     }
+
+    private void ItemsSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => this.DisplayInControl();
+
+    private void SelectedItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => this.UpdateSelection();
 
     private void UpdateSelection()
     {
@@ -133,36 +138,31 @@ public partial class MultiSelectComboBox
 
     private void SelectNodes()
     {
-        // Only marks matching nodes as selected and never clears any. Titles with no node are
-        // ignored.
-        foreach (string item in this.SelectedItems)
+        // Each node is selected exactly when its title is in SelectedItems; with no collection none
+        // is. Titles with no node are ignored.
+        foreach (Node nd in this.nodeList)
         {
-            Node nd = this.nodeList.FirstOrDefault(i => i.Title == item);
-            if (nd != null)
-            {
-                nd.IsSelected = true;
-            }
+            nd.IsSelected = this.SelectedItems?.Contains(nd.Title) == true;
         }
     }
 
     /// <summary>
     /// Rebuilt from the nodes in list order. Each Clear and Add raises CollectionChanged, so the
-    /// subscribed handlers run once per change.
+    /// subscribed handlers run once per change; the checked nodes are noted first, since those
+    /// handlers mark the nodes from the collection.
     /// </summary>
     private void SetSelectedItems()
     {
+        var selectedNodes = this.nodeList.Where(node => node.IsSelected).ToList();
         if (this.SelectedItems == null)
         {
             this.SelectedItems = new ObservableCollection<string>();
         }
 
         this.SelectedItems.Clear();
-        foreach (Node node in this.nodeList)
+        foreach (Node node in selectedNodes)
         {
-            if (node.IsSelected)
-            {
-                this.SelectedItems.Add(node.Title);
-            }
+            this.SelectedItems.Add(node.Title);
         }
     }
 
@@ -173,7 +173,7 @@ public partial class MultiSelectComboBox
     private void DisplayInControl()
     {
         this.nodeList.Clear();
-        foreach (var item in this.ItemsSource)
+        foreach (var item in this.ItemsSource ?? new ObservableDictionary<string, Tuple<uint, CyreTo.Pinchot.Camera, CyreTo.Pinchot.Laser>>())
         {
             var nodeItem = new Node(item);
             this.nodeList.Add(nodeItem);

@@ -16,7 +16,7 @@ public class ModeToVisibilityConverter : IValueConverter
     {
         if(value is not ScanMode state)
         {
-            return false;
+            return Visibility.Collapsed;
         }
         return state == (ScanMode) parameter ? Visibility.Visible : Visibility.Collapsed;
     }

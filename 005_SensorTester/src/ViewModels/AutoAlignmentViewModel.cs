@@ -65,6 +65,9 @@ namespace SensorTester.ViewModels
                 alignmentValues.Orientation = alignmentValue.Orientation;
                 LiveDataPlotModel.InvalidatePlot(true);
                 NotifyOfPropertyChange(() => ScanHead);
+                NotifyOfPropertyChange(() => CanUpdateProfile);
+                NotifyOfPropertyChange(() => CanSetOrientation);
+                NotifyOfPropertyChange(() => CanResetValues);
                 NotifyOfPropertyChange(() => CanSaveValues);
             }
         }
@@ -321,8 +324,8 @@ namespace SensorTester.ViewModels
                         if (profileStorage.Count == (int)profilesPerUpdate)
                         {
                             // The setter converts the raw points and redraws, so it runs once per
-                            // complete set.
-                            CurrentProfiles = profileStorage;
+                            // complete set. It gets a copy, which the next set does not touch.
+                            CurrentProfiles = new Dictionary<CameraLaserPair, IProfile>(profileStorage);
                             if (!ContinualAlignmentUpdate)
                             {
                                 ScanSystem.StopScanning();

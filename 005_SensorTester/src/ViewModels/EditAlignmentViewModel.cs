@@ -48,9 +48,8 @@ namespace SensorTester.ViewModels
             get => Alignment?.ShiftX ?? 0;
             set
             {
-                // Alignment is dereferenced without a null check, so setting this with no head
-                // selected throws.
-                if (Equals(value, Alignment.ShiftX))
+                // With no head selected there is no alignment to change.
+                if (Alignment == null || Equals(value, Alignment.ShiftX))
                 {
                     return;
                 }
@@ -77,7 +76,7 @@ namespace SensorTester.ViewModels
             get => Alignment?.ShiftY ?? 0;
             set
             {
-                if (Equals(value, Alignment.ShiftY))
+                if (Alignment == null || Equals(value, Alignment.ShiftY))
                 {
                     return;
                 }
@@ -100,7 +99,7 @@ namespace SensorTester.ViewModels
             get => Alignment?.Roll ?? 0;
             set
             {
-                if (Equals(value, Alignment.Roll))
+                if (Alignment == null || Equals(value, Alignment.Roll))
                 {
                     return;
                 }
@@ -124,7 +123,7 @@ namespace SensorTester.ViewModels
             get => Alignment?.Orientation ?? ScanHeadOrientation.CableIsUpstream;
             set
             {
-                if (Equals(value, Alignment.Orientation))
+                if (Alignment == null || Equals(value, Alignment.Orientation))
                 {
                     return;
                 }

@@ -185,7 +185,7 @@ public class LiveImageDataTabViewModel : Screen
         var settings = new SaveFileDialogSettings
         {
             Title = "Save Image File As...",
-            InitialDirectory = System.Reflection.Assembly.GetExecutingAssembly().Location,
+            InitialDirectory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location),
             FileName = Header ?? "",
             Filter = "PNG File (*.png)|*.png|All Files (*.*)|*.*",
             CheckFileExists = false

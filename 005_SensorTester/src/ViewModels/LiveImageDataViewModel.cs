@@ -133,10 +133,10 @@ public class LiveImageDataViewModel : Screen,
                         continue;
                     }
 
-                    // Subpixel is in 1/32 pixel units, so 3200 rounds to row 100. Row 0 and
-                    // out-of-range brightness are skipped.
+                    // Subpixel is in 1/32 pixel units, so 3200 rounds to row 100. Row 0, rows
+                    // past the image and out-of-range brightness are skipped.
                     var sp = (int)Math.Round(peak.Value.Subpixel / 32.0);
-                    if (sp <= 0 || peak.Value.Brightness <= 0 || peak.Value.Brightness >= 32768)
+                    if (sp <= 0 || sp >= imageHeight || peak.Value.Brightness <= 0 || peak.Value.Brightness >= 32768)
                     {
                         continue;
                     }

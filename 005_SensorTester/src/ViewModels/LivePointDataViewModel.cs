@@ -88,19 +88,24 @@ public class LivePointDataViewModel : Screen,
             throw new ArgumentNullException(nameof(message));
         }
 
-        if (!latestProfiles.ContainsKey(message.ScanHeadID))
+        // Profiles arrive on the publisher's thread while the UI timer reads and clears them, so
+        // both hold the lock.
+        lock (latestProfiles)
         {
-            latestProfiles[message.ScanHeadID] = new Dictionary<Camera, Dictionary<Laser, IProfile>>();
-        }
+            if (!latestProfiles.ContainsKey(message.ScanHeadID))
+            {
+                latestProfiles[message.ScanHeadID] = new Dictionary<Camera, Dictionary<Laser, IProfile>>();
+            }
 
-        if (!latestProfiles[message.ScanHeadID].ContainsKey(message.Camera))
-        {
-            latestProfiles[message.ScanHeadID][message.Camera] = new Dictionary<Laser, IProfile>();
-        }
+            if (!latestProfiles[message.ScanHeadID].ContainsKey(message.Camera))
+            {
+                latestProfiles[message.ScanHeadID][message.Camera] = new Dictionary<Laser, IProfile>();
+            }
 
-        // Keeps only the newest profile per key; older ones arriving between ticks are
-        // overwritten.
-        latestProfiles[message.ScanHeadID][message.Camera][message.Laser] = message;
+            // Keeps only the newest profile per key; older ones arriving between ticks are
+            // overwritten.
+            latestProfiles[message.ScanHeadID][message.Camera][message.Laser] = message;
+        }
 
         return Task.CompletedTask;
     }
@@ -200,28 +205,31 @@ public class LivePointDataViewModel : Screen,
             LiveDataPlotModel.Annotations.Remove(fit);
         }
 
-        foreach (var shid in latestProfiles.Keys)
+        lock (latestProfiles)
         {
-            foreach (var cam in latestProfiles[shid].Keys)
+            foreach (var shid in latestProfiles.Keys)
             {
-                foreach (var laser in latestProfiles[shid][cam].Keys)
+                foreach (var cam in latestProfiles[shid].Keys)
                 {
-                    var validPoints = latestProfiles[shid][cam][laser].GetValidXYPoints();
-                    // Throws KeyNotFoundException if a profile arrives for a head, camera or laser
-                    // not set up in Configure.
-                    activeSeries[shid][cam][laser].Points.Clear();
-                    activeSeries[shid][cam][laser].Points.AddRange(validPoints.Select(q => new ScatterPoint(q.X, q.Y, double.NaN, q.Brightness, null)));
-                    Info.Update(latestProfiles[shid][cam][laser]);
-                    if (ShowLsf && validPoints.Count() > 1)
+                    foreach (var laser in latestProfiles[shid][cam].Keys)
                     {
-                        LeastSquaresFit(validPoints, out double m, out double b);
-                        LiveDataPlotModel.Annotations.Add(new LineAnnotation { Slope = m, Intercept = b, Tag = nameof(LeastSquaresFit), Color = activeSeries[shid][cam][laser].MarkerFill });
+                        var validPoints = latestProfiles[shid][cam][laser].GetValidXYPoints();
+                        // Throws KeyNotFoundException if a profile arrives for a head, camera or laser
+                        // not set up in Configure.
+                        activeSeries[shid][cam][laser].Points.Clear();
+                        activeSeries[shid][cam][laser].Points.AddRange(validPoints.Select(q => new ScatterPoint(q.X, q.Y, double.NaN, q.Brightness, null)));
+                        Info.Update(latestProfiles[shid][cam][laser]);
+                        if (ShowLsf && validPoints.Count() > 1)
+                        {
+                            LeastSquaresFit(validPoints, out double m, out double b);
+                            LiveDataPlotModel.Annotations.Add(new LineAnnotation { Slope = m, Intercept = b, Tag = nameof(LeastSquaresFit), Color = activeSeries[shid][cam][laser].MarkerFill });
+                        }
                     }
-                }
 
-                // Clearing after drawing means a pair with no new profile keeps its last points on
-                // screen until new data arrives.
-                latestProfiles[shid][cam].Clear();
+                    // Clearing after drawing means a pair with no new profile keeps its last points on
+                    // screen until new data arrives.
+                    latestProfiles[shid][cam].Clear();
+                }
             }
         }
 

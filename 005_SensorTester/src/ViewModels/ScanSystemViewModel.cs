@@ -222,8 +222,9 @@ namespace SensorTester.ViewModels
             ScanSystem.DiscoverDevices();
             var heads = ScanSystem.Connect(connectTimeout);
             NotifyOfPropertyChange(() => ActiveHeads);
-            // Connection state gates adding and removing, so CanRemove is refreshed here and in
-            // Disconnect.
+            // Connection state gates adding and removing, so CanAdd and CanRemove are refreshed
+            // here and in Disconnect.
+            NotifyOfPropertyChange(() => CanAdd);
             NotifyOfPropertyChange(() => CanRemove);
             return heads;
         }
@@ -236,14 +237,17 @@ namespace SensorTester.ViewModels
             { Thread.Sleep(100);}
 
             NotifyOfPropertyChange(() => ActiveHeads);
+            NotifyOfPropertyChange(() => CanAdd);
             NotifyOfPropertyChange(() => CanRemove);
         }
 
         public void RemoveAll()
         {
-            // Only the scan system is cleared; no ScanHeadRemoved events fire and bound views are
-            // not notified.
+            // Only the scan system is cleared and no ScanHeadRemoved events fire; the views are
+            // told that the heads and the selection are gone.
             ScanSystem.RemoveAllScanHeads();
+            SelectedActiveHead = null;
+            NotifyOfPropertyChange(() => ActiveHeads);
         }
 
         private IObservableCollection<ScanHead> GetActiveHeads()

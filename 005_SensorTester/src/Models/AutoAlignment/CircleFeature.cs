@@ -2,6 +2,7 @@ using CyreTo.Pinchot;
 using OxyPlot;
 using OxyPlot.Annotations;
 using System;
+using System.Globalization;
 using System.Windows;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -57,17 +58,17 @@ namespace SensorTester.Models.AutoAlignment
                 throw new ArgumentException("failed to parse line \"" + line + "\". Not enough arguments.");
             }
 
-            // double.TryParse uses the current culture here, so the decimal separator follows the
-            // machine's settings.
-            if (!double.TryParse(tokens[1], out centerX))
+            // Numbers are read with the invariant culture, so a dot is the decimal separator on
+            // every machine.
+            if (!double.TryParse(tokens[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out centerX))
             {
                 throw new ArgumentException("failed to parse token \"" + tokens[1] + "\".");
             }
-            if (!double.TryParse(tokens[2], out centerY))
+            if (!double.TryParse(tokens[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out centerY))
             {
                 throw new ArgumentException("failed to parse token \"" + tokens[2] + "\".");
             }
-            if (!double.TryParse(tokens[3], out radius))
+            if (!double.TryParse(tokens[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out radius))
             {
                 throw new ArgumentException("failed to parse token \"" + tokens[3] + "\".");
             }
@@ -90,10 +91,10 @@ namespace SensorTester.Models.AutoAlignment
         /// <returns> Returns a <see cref="Rect"/> object that represents the extremes of this feature.</returns>
         public Rect GetBounds()
         {
-            // Left and top are floored and the size is rounded up to whole numbers. Example:
-            // center (10.5, 4), radius 2.3 gives Rect(8, 1, 5, 5). Rect throws for a negative
-            // size, so a negative radius fails here.
-            return new Rect((int)Math.Floor(centerX - radius), (int)Math.Floor(centerY - radius), (int)Math.Ceiling(2 * radius), (int)Math.Ceiling(2 * radius));
+            // Left and top are floored and right and bottom rounded up to whole numbers, so the
+            // box holds the whole circle. Example: center (10.5, 4), radius 2.3 gives
+            // Rect(8, 1, 5, 6). Rect throws for a negative size, so a negative radius fails here.
+            return new Rect((int)Math.Floor(centerX - radius), (int)Math.Floor(centerY - radius), (int)Math.Ceiling(centerX + radius) - (int)Math.Floor(centerX - radius), (int)Math.Ceiling(centerY + radius) - (int)Math.Floor(centerY - radius));
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using CyreTo.Pinchot;
 using OxyPlot;
 using OxyPlot.Annotations;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -69,19 +70,19 @@ namespace SensorTester.Models.AutoAlignment
             {
                 throw new ArgumentException("failed to parse line \"" + line + "\". Not enough arguments.");
             }
-            if (!double.TryParse(tokens[1], out x1))
+            if (!double.TryParse(tokens[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x1))
             {
                 throw new ArgumentException("failed to parse token \"" + tokens[1] + "\".");
             }
-            if (!double.TryParse(tokens[2], out y1))
+            if (!double.TryParse(tokens[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y1))
             {
                 throw new ArgumentException("failed to parse token \"" + tokens[2] + "\".");
             }
-            if (!double.TryParse(tokens[3], out x2))
+            if (!double.TryParse(tokens[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x2))
             {
                 throw new ArgumentException("failed to parse token \"" + tokens[3] + "\".");
             }
-            if (!double.TryParse(tokens[4], out y2))
+            if (!double.TryParse(tokens[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y2))
             {
                 throw new ArgumentException("failed to parse token \"" + tokens[4] + "\".");
             }
