@@ -196,6 +196,8 @@ namespace FirmwareUpdate.ViewModels
                 {
                     await SendProgressUpdate("Update canceled.", 0, 100).ConfigureAwait(false);
                     await Task.Delay(TimeSpan.FromSeconds(3));
+                    // The remaining devices are not updated either.
+                    break;
                 }
                 catch (Exception e)
                 {
@@ -245,8 +247,7 @@ namespace FirmwareUpdate.ViewModels
 
                 // All logs are downloaded in parallel, and every download finishes before any
                 // firmware is sent. A failure for one head is logged and skipped. Cancelling the
-                // token stops the loop, and the resulting exception falls to the outer catch
-                // blocks.
+                // token stops the loop, and the resulting exception ends the update as canceled.
                 await Parallel.ForEachAsync(devices, token, async (device, _) =>
                 {
                     appLoggerService.LogInfo($"Downloading scan head log for {device.SerialNumber}.");
@@ -313,7 +314,7 @@ namespace FirmwareUpdate.ViewModels
                     });
                 }
             }
-            catch (UpdateException e) when (e.Reason == UpdateExceptionReason.Canceled)
+            catch (Exception e) when (e is OperationCanceledException or UpdateException { Reason: UpdateExceptionReason.Canceled })
             {
                 await SendProgressUpdate("Update canceled", 100, 100).ConfigureAwait(false);
                 Thread.Sleep(TimeSpan.FromSeconds(1));
@@ -444,7 +445,8 @@ namespace FirmwareUpdate.ViewModels
                 await Task.Delay(TimeSpan.FromSeconds(1));
 
                 // The eligible devices, whose correction the dialog changed, are restarted in
-                // parallel. Each temporary ScanHead is disposed right after its restart request.
+                // parallel. Each temporary ScanHead is disposed right after its restart request;
+                // a failed request is logged and the other devices go on.
                 Parallel.ForEach(eligibleDevices, device =>
                 {
                     var tempScanHead = new ScanHead
@@ -452,8 +454,18 @@ namespace FirmwareUpdate.ViewModels
                         // CE team - assume this never fails (they walk the list of devices)
                         IpAddress = IPAddress.Parse(device.IpAddress)
                     };
-                    tempScanHead.RestartServer();
-                    tempScanHead.Dispose();
+                    try
+                    {
+                        tempScanHead.RestartServer();
+                    }
+                    catch (Exception e)
+                    {
+                        appLoggerService.LogException(e, $"Failed to restart {device.SerialNumber}");
+                    }
+                    finally
+                    {
+                        tempScanHead.Dispose();
+                    }
                 });
 
                 while (time < TimeSpan.FromSeconds(10))
