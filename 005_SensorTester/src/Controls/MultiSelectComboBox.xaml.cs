@@ -167,8 +167,8 @@ public partial class MultiSelectComboBox
     }
 
     /// <summary>
-    /// Creates fresh nodes, so every IsSelected flag resets to false. Selection and Text are not
-    /// reapplied here.
+    /// Creates fresh nodes and marks them from SelectedItems again, so a change of the items keeps
+    /// the selection shown and a later click does not drop it.
     /// </summary>
     private void DisplayInControl()
     {
@@ -180,6 +180,7 @@ public partial class MultiSelectComboBox
         }
         
         this.MultiSelectCombo.ItemsSource = this.nodeList;
+        this.UpdateSelection();
     }
 
     /// <summary>
