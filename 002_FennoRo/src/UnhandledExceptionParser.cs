@@ -22,14 +22,14 @@ namespace FennoRo
             }
 
             Exception exception = unhandledException.Exception;
-            string temp = $"Unhandled exception: {exception}";
+            string message = $"Unhandled exception: {exception}";
 
             for (Exception currErr = exception.InnerException; currErr != null; currErr = currErr.InnerException)
             {
-                temp += $"\n\nInner exception: {currErr}";
+                message += $"\n\nInner exception: {currErr}";
             }
 
-            return temp;
+            return message;
         }
     }
 }

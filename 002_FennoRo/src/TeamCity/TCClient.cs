@@ -117,8 +117,8 @@ namespace FennoRo.TeamCity
         /// <summary>
         /// Fetch the build information of a given uri. These tend to look like
         ///  <list type="http-url" >
-        ///  <item>http://{ email_server_url }/app/rest/buildQueue?{ build_query }&fields=build(id,number,state,status,statusText,percentageComplete,finishDate)</item>
-        ///  <item>http://{ email_server_url }/app/rest/builds?{ build_query }&fields=build(id,number,state,status,statusText,percentageComplete,finishDate)</item>
+        ///  <item>http://{ build_server_url }/app/rest/buildQueue?{ build_query }&fields=build(id,number,state,status,statusText,percentageComplete,finishDate)</item>
+        ///  <item>http://{ build_server_url }/app/rest/builds?{ build_query }&fields=build(id,number,state,status,statusText,percentageComplete,finishDate)</item>
         ///  </list>
         ///  That is to say, querying builds on the Team City server
         /// </summary>
@@ -192,7 +192,6 @@ namespace FennoRo.TeamCity
 
             Uri uri = new(HomeUrl + $"/app/rest/buildQueue");
             HttpResponseMessage response = await HttpConnection.PostAsync(uri, requestContent).ConfigureAwait(false);
-            HttpContent responseBody = response.Content;
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
@@ -219,7 +218,6 @@ namespace FennoRo.TeamCity
 
             Uri uri = new(HomeUrl + $"/app/rest/buildQueue");
             HttpResponseMessage response = await HttpConnection.PostAsync(uri, requestContent).ConfigureAwait(false);
-            HttpContent responseBody = response.Content;
 
             if (response.StatusCode != HttpStatusCode.OK)
             {
