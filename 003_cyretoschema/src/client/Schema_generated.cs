@@ -1,5 +1,5 @@
-// Written by hand in the FlatBuffers compiler's generated style, for the types that the first
-// commit uses and lacks; no schema ships with it.
+// Written by hand in the FlatBuffers compiler's generated style, for the types that the other
+// messages use; no schema ships with it.
 
 namespace cyreto.schema.client
 {
