@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Linq;
 
 //using the Entity frame work for C#
 using Microsoft.EntityFrameworkCore;
@@ -105,12 +104,12 @@ namespace CyreTo.Tooling.DBContexts
 		{
 			if (address == null)
 				throw new ArgumentNullException (nameof (address));
-			var a = GetNextAddress (address.NOTE);
+			var next = GetNextAddress (address.NOTE);
 			// An address can only be claimed if it still equals the next one computed now, so one
 			// allocated earlier is refused once another has been committed.
-			return (a.SERIALNUM == address.SERIALNUM) &&
-				(a.MACID == address.MACID) &&
-				(a.MACSTRING == address.MACSTRING);
+			return (next.SERIALNUM == address.SERIALNUM) &&
+				(next.MACID == address.MACID) &&
+				(next.MACSTRING == address.MACSTRING);
 		}
 
 		/// <summary>

@@ -67,9 +67,9 @@ public static class ScanHeadExtensions
 		{
 			// Cameras are captured one at a time, so all count images from one camera are taken
 			// before the next camera starts.
-			var camimages = GetCameraImages (scanHead, count, camera, cameraExposureUs, laser, laserOnTimeUs, token, imageCallback, imageDataType);
+			var cameraImages = GetCameraImages (scanHead, count, camera, cameraExposureUs, laser, laserOnTimeUs, token, imageCallback, imageDataType);
 			// Add throws if Cameras holds the same camera twice.
-			images.Add (camera, camimages);
+			images.Add (camera, cameraImages);
 		}
 
 		return images;

@@ -102,13 +102,13 @@ public static class ScanHeadSshClientExtensions {
             sshClient.Connect ();
         }
         string uploadPath = $"{ScanHeadMapplesPath}/{MappleModelFile}";
-        string MappleModelJson = captureDirectory + $"/{MappleModelFile}";
+        string mappleModelPath = captureDirectory + $"/{MappleModelFile}";
 
-        if (!File.Exists (MappleModelJson)) {
-            throw new MappleTransferException ("Error uploading mapple model file", $"No mapple model file could be found ({MappleModelJson}). Contact engineering.");
+        if (!File.Exists (mappleModelPath)) {
+            throw new MappleTransferException ("Error uploading mapple model file", $"No mapple model file could be found ({mappleModelPath}). Contact engineering.");
         }
 
-        FileStream uploadStream = File.OpenRead (MappleModelJson);
+        FileStream uploadStream = File.OpenRead (mappleModelPath);
         try {
             await sshClient.UploadFileAsync (uploadStream, uploadPath).ConfigureAwait (false);
 
@@ -127,8 +127,6 @@ public static class ScanHeadSshClientExtensions {
                 await uploadStream.DisposeAsync ();
             }
         }
-
-        return;
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ public class AppLoggerService : IDisposable
     {
         // Sortable timestamp with colons replaced, since Windows file names cannot contain colons.
         // For example, T12:30:05 becomes T12-30-05.
-        string tempStr = $"{DateTime.Now:s}".Replace(':', '-');
+        string timestamp = $"{DateTime.Now:s}".Replace(':', '-');
         // This replaces the process-wide NLog configuration, including any targets that were set
         // up earlier.
         LogManager.Configuration = new LoggingConfiguration();
@@ -51,7 +51,7 @@ public class AppLoggerService : IDisposable
             Directory.CreateDirectory(LocalLogDirectory.FullName);
         }
 
-        localLogFileTarget = CreateLogFileTarget("MainLog_" + tempStr, LocalLogDirectory.FullName);
+        localLogFileTarget = CreateLogFileTarget("MainLog_" + timestamp, LocalLogDirectory.FullName);
 
         // Check if the network share is connected then set backup logging
         createBackup = Directory.Exists(@"\\fileserver.example\cyreto");
@@ -66,7 +66,7 @@ public class AppLoggerService : IDisposable
                 Directory.CreateDirectory(NimbusLogDirectory.FullName);
             }
 
-            nimbusLogFileTarget = CreateLogFileTarget("MainLog_" + tempStr + "_backup", NimbusLogDirectory.FullName);
+            nimbusLogFileTarget = CreateLogFileTarget("MainLog_" + timestamp + "_backup", NimbusLogDirectory.FullName);
         }
     }
     

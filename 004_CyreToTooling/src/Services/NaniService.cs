@@ -94,9 +94,7 @@ public class NaniService : IDisposable
     {
         LogInfo($"Adding BurnIn info ({BurnInAddEndpoint}");
 
-        var json = await PostInfoStringToNani(burnInInfoJson, BurnInAddEndpoint).ConfigureAwait(false);
-
-        return json;
+        return await PostInfoStringToNani(burnInInfoJson, BurnInAddEndpoint).ConfigureAwait(false);
     }
     
     /// <summary>
@@ -108,18 +106,14 @@ public class NaniService : IDisposable
     {
         LogInfo($"Updating BurnIn info ({BurnInUpdateEndpoint}");
 
-        var json = await PostInfoStringToNani(burnInInfoJson, BurnInUpdateEndpoint).ConfigureAwait(false);
-
-        return json;
+        return await PostInfoStringToNani(burnInInfoJson, BurnInUpdateEndpoint).ConfigureAwait(false);
     }
 
     public async Task<RestResponse> PostJsProgrammerReport(NaniProgrammerReport programmerReport)
     {
         LogInfo($"Posting JSProgrammer report ({JsProgrammerEndpoint}");
 
-        var result = await PostJsonBodyToNani(programmerReport, JsProgrammerEndpoint).ConfigureAwait(false);
-
-        return result;
+        return await PostJsonBodyToNani(programmerReport, JsProgrammerEndpoint).ConfigureAwait(false);
     }
 
     public async Task<RestResponse> PostJsProgrammerReport(string serial, ProductType product, string mac, bool emmc, bool qspi, bool envVars, ScanHeadUpdateMeta updateInfo)
@@ -141,9 +135,7 @@ public class NaniService : IDisposable
     {
         LogInfo($"Posting JSTestExec report ({JsTestExecReportsEndpoint}");
 
-        var result = await PostJsonBodyToNani(testExecReport, JsTestExecReportsEndpoint).ConfigureAwait(false);
-
-        return result;
+        return await PostJsonBodyToNani(testExecReport, JsTestExecReportsEndpoint).ConfigureAwait(false);
     }
 
     internal async Task<RestResponse> PostJsTestExecReport(string status, uint serialNumber, RestEnclustraInfo enclustraInfo, IEnumerable<NaniTestExecutiveTest> tests)
@@ -169,18 +161,14 @@ public class NaniService : IDisposable
     {
         LogInfo($"Posting MapMan report ({MapManReportsEndpoint}");
 
-        var result = await PostJsonBodyToNani(mapManReport, MapManReportsEndpoint).ConfigureAwait(false);
-
-        return result;
+        return await PostJsonBodyToNani(mapManReport, MapManReportsEndpoint).ConfigureAwait(false);
     }
     
     public async Task<RestResponse> PostMapplerReport(NaniMapplerReport mapplerReport)
     {
         LogInfo($"Posting Mappler report ({MapplerReportsEndpoint}");
 
-        var result = await PostJsonBodyToNani(mapplerReport, MapplerReportsEndpoint).ConfigureAwait(false);
-
-        return result;
+        return await PostJsonBodyToNani(mapplerReport, MapplerReportsEndpoint).ConfigureAwait(false);
     }
 
     public async Task<RestResponse> PostMapplerReport(string mapplerData, uint serial, string version, Dictionary<int, ulong> uuids, Dictionary<uint, string> temperatures, string apiVersion, string mappleDirectory)
@@ -202,18 +190,14 @@ public class NaniService : IDisposable
     {
         LogInfo($"Posting DefectMapper report ({DefectMapperReportsEndpoint}");
 
-        var json = await PostInfoStringToNani(defectMapperReportJson, DefectMapperReportsEndpoint).ConfigureAwait(false);
-
-        return json;
+        return await PostInfoStringToNani(defectMapperReportJson, DefectMapperReportsEndpoint).ConfigureAwait(false);
     }
     
     public async Task<RestResponse> PostDefectMapperErrored(object defectMapperErroredJson)
     {
         LogInfo($"Posting DefectMapper errored ({DefectMapperErroredEndpoint}");
 
-        var json = await PostJsonBodyToNani(defectMapperErroredJson, DefectMapperErroredEndpoint).ConfigureAwait(false);
-
-        return json;
+        return await PostJsonBodyToNani(defectMapperErroredJson, DefectMapperErroredEndpoint).ConfigureAwait(false);
     }
 
     private async Task<RestResponse> PostInfoStringToNani(string json, string endpoint)

@@ -236,14 +236,14 @@ public class ScanHeadSshClient : IDisposable
         {
             // Connection Timeout: Scan head is disconnected
             // Command Timeout: Command is taking too long to execute, Example - Firmware Update
-            var cmdEx = command is null
+            var message = command is null
                 ? $"Failed to connect to scan head {serialNumber} (try refreshing scan head list)" +
                   $"\n\nReason: {e.Message}"
                 : "Failed to SSH because command \"" + commandString + "\" timed out";
             
             // A null command means CreateCommand itself threw, so the message blames the
             // connection. Once the command exists, all three types are reported as a timeout.
-            throw new InvalidOperationException(cmdEx);
+            throw new InvalidOperationException(message);
         }
         catch (SshException e)
         {
