@@ -43,7 +43,7 @@ public class FirmwareUpdateTests
         await events.PublishOnUIThreadAsync(new ProgressUpdate { Message = "Updating", Current = 3, Goal = 8, Busy = true });
         Assert.Equal((true, "Updating", 3L, 8L, false), (shell.IsBusy, shell.BusyMessage, shell.NumDone, shell.ToBeDone, shell.IndeterminateLength));
         await shell.HandleAsync(null, CancellationToken.None);
-        shell.SelectedResponse = new List<JSDeviceInfo>();
+        shell.SelectedResponses = new List<JSDeviceInfo>();
         Assert.Null(shell.Details.SingleSelection);
         Assert.Equal((true, "Updating", 3L, 8L), (shell.IsBusy, shell.BusyMessage, shell.NumDone, shell.ToBeDone));
     }

@@ -22,7 +22,7 @@ public class ShellViewModel : Screen, IHandle<ProgressUpdate>
     /// Null means nothing is selected. The Can... and PanelEnabled properties test only for null,
     /// not for an empty list.
     /// </summary>
-    private List<JSDeviceInfo> selectedResponse;
+    private List<JSDeviceInfo> selectedResponses;
 
     #region Publics and accessors
     /// <summary>
@@ -34,24 +34,24 @@ public class ShellViewModel : Screen, IHandle<ProgressUpdate>
     /// <summary>
     /// The JS-50s responding to the Discovery message that are selected.
     /// </summary>
-    public List<JSDeviceInfo> SelectedResponse
+    public List<JSDeviceInfo> SelectedResponses
     {
-        get => this.selectedResponse;
+        get => this.selectedResponses;
         set
         {
-            this.selectedResponse = value;
+            this.selectedResponses = value;
 
             // A null value leaves Details holding the previous selection.
-            if (this.selectedResponse != null)
+            if (this.selectedResponses != null)
             {
                 Details.SelectedDevices = value;
                 // The first selected device becomes the single selection; none for an empty list.
                 Details.SingleSelection = value.FirstOrDefault();
             }
             
-            // CanUpdate and PanelEnabled are derived from SelectedResponse, so their bindings must
+            // CanUpdate and PanelEnabled are derived from SelectedResponses, so their bindings must
             // be refreshed with it.
-            this.NotifyOfPropertyChange(() => SelectedResponse);
+            this.NotifyOfPropertyChange(() => SelectedResponses);
             this.NotifyOfPropertyChange(() => CanUpdate);
             this.NotifyOfPropertyChange(() => PanelEnabled);
         }
@@ -112,7 +112,7 @@ public class ShellViewModel : Screen, IHandle<ProgressUpdate>
     /// </summary>
     public bool CanUpdate
     {
-        get => this.SelectedResponse != null;
+        get => this.SelectedResponses != null;
     }
 
     bool indeterminateLength;
@@ -131,7 +131,7 @@ public class ShellViewModel : Screen, IHandle<ProgressUpdate>
     /// </summary>
     public bool PanelEnabled
     {
-        get => this.SelectedResponse != null;
+        get => this.SelectedResponses != null;
     }
 
     /// <summary>
@@ -149,7 +149,7 @@ public class ShellViewModel : Screen, IHandle<ProgressUpdate>
 
     public bool CanBootIntoRecoveryMode
     {
-        get => this.SelectedResponse != null;
+        get => this.SelectedResponses != null;
     }
     #endregion
 

@@ -35,14 +35,14 @@ namespace FirmwareUpdate.ViewModels
         private readonly ScanServerLogService scanServerLogService;
         private CancellationToken token;
         private CancellationTokenSource tokenSource = new CancellationTokenSource();
-        private List<JSDeviceInfo> devices;
+        private List<JSDeviceInfo> selectedDevices;
 
         public List<JSDeviceInfo> SelectedDevices
         {
-            get => devices;
+            get => selectedDevices;
             set
             {
-                devices = value;
+                selectedDevices = value;
                 NotifyOfPropertyChange(() => SelectedDevices);
             }
         }
@@ -475,8 +475,7 @@ namespace FirmwareUpdate.ViewModels
                     await Task.Delay(tic, CancellationToken.None).ConfigureAwait(true);
                     // Elapsed seconds times 10 serve as the percentage. With a 1 s tick the loop
                     // reports 0, 10, ... 90 over about ten seconds, and then the progress ends.
-                    var time2 = (long)(time.TotalSeconds * 10);
-                    await SendProgressUpdate("Adjusting internal calibration and restarting. Please wait...", time2, 100L).ConfigureAwait(false);
+                    await SendProgressUpdate("Adjusting internal calibration and restarting. Please wait...", (long)(time.TotalSeconds * 10), 100L).ConfigureAwait(false);
                     time += tic;
                 }
                 
