@@ -12,7 +12,7 @@ public class ModeToVisibilityConverter : IValueConverter
     /// The parameter must be a boxed ScanMode; a null or string parameter fails to unbox. Returns
     /// Visible only for the matching mode.
     /// </summary>
-    private static object GetBoolFromState(object value, object parameter)
+    private static object GetVisibilityFromMode(object value, object parameter)
     {
         if(value is not ScanMode state)
         {
@@ -23,7 +23,7 @@ public class ModeToVisibilityConverter : IValueConverter
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        return GetBoolFromState(value, parameter);
+        return GetVisibilityFromMode(value, parameter);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -601,7 +601,7 @@ namespace SensorTester.ViewModels
             {
                 // Error is measured on the aligned points of all pairs together against the
                 // fixture's features.
-                alignmentValues.Error = AlignmentFixture.GetError(alignmentValues.ApplyAlignmentP(_currentProfiles).SelectMany(p => p.Value).ToArray());
+                alignmentValues.Error = AlignmentFixture.GetError(alignmentValues.ApplyAlignmentToProfiles(_currentProfiles).SelectMany(p => p.Value).ToArray());
             }
             LiveDataPlotModel.InvalidatePlot(true);
         }

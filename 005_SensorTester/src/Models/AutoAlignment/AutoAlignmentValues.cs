@@ -19,29 +19,29 @@ namespace SensorTester.Models.AutoAlignment
         [JsonProperty("ShiftX")]
         public double X
         {
-            get { return x1; }
+            get { return shiftX; }
             set
             {
-                x1 = value;
+                shiftX = value;
                 NotifyOfPropertyChange(() => X);
             }
         }
 
-        private double x1;
+        private double shiftX;
 
         /// <summary>
         /// The value of the shift in the y direction in mm
         /// </summary>
         [JsonProperty("ShiftY")]
         public double Y { 
-            get { return y1; } 
+            get { return shiftY; } 
             set 
             {
-                y1 = value;
+                shiftY = value;
                 NotifyOfPropertyChange(() => Y);
             } 
         }
-        private double y1;
+        private double shiftY;
 
         /// <summary>
         /// The value of the shift done by rotation in degrees
@@ -178,7 +178,7 @@ namespace SensorTester.Models.AutoAlignment
         /// </summary>
         /// <param name="profiles"> The profiles to apply this current alignment to.</param>
         /// <returns> A dictionary of points with the alignment applied to each profile</returns>
-        internal Dictionary<CameraLaserPair, IEnumerable<Point2D>> ApplyAlignmentP(Dictionary<CameraLaserPair, IProfile> profiles)
+        internal Dictionary<CameraLaserPair, IEnumerable<Point2D>> ApplyAlignmentToProfiles(Dictionary<CameraLaserPair, IProfile> profiles)
         {
             if (profiles == null)
             {
@@ -218,13 +218,13 @@ namespace SensorTester.Models.AutoAlignment
         /// Adjust the X bias to correct for the current alignment error.
         /// </summary>
         /// <param name="profiles"> The points from a single profile.</param>
-        /// <param name="cf"> The alignment features.</param>
+        /// <param name="fixture"> The alignment features.</param>
         /// <returns> The residual error after alignment.</returns>
-        internal double AlignPosition(Dictionary<CameraLaserPair, IProfile> profiles, AlignmentFixture cf)
+        internal double AlignPosition(Dictionary<CameraLaserPair, IProfile> profiles, AlignmentFixture fixture)
         {
-            if (cf == null)
+            if (fixture == null)
             {
-                throw new ArgumentNullException(nameof(cf));
+                throw new ArgumentNullException(nameof(fixture));
             }
 
             // This is the initial step for each variable, indexed as in AdjustVariable: Y shift, X
@@ -232,8 +232,8 @@ namespace SensorTester.Models.AutoAlignment
             // success and halves on failure.
             double[] maxAdj = new double[3] { 0.2, 0.2, 0.1 };
             // This must be set before any roll step, since AdjustVariable rotates about it.
-            RotationCenter = cf.Center();
-            double minError = cf.GetError(ApplyAlignmentP(profiles).SelectMany(q=> q.Value).ToArray());
+            RotationCenter = fixture.Center();
+            double minError = fixture.GetError(ApplyAlignmentToProfiles(profiles).SelectMany(q=> q.Value).ToArray());
 
             // With a starting error of double.MaxValue the search is skipped and 0 is returned
             // with the alignment unchanged, so 0 does not by itself mean a perfect fit.
@@ -251,7 +251,7 @@ namespace SensorTester.Models.AutoAlignment
                     if (maxAdj[paramIndex] == 0) { continue; }
 
                     //adjust X shift
-                    double xShiftPlus = double.NaN, xShiftMinus = double.NaN;
+                    double errorPlus = double.NaN, errorMinus = double.NaN;
                     bool madeChange = false;
 
                     bool outOfBounds = false;
@@ -265,17 +265,17 @@ namespace SensorTester.Models.AutoAlignment
                         AdjustVariable(paramIndex, maxAdj[paramIndex]);
                         // On a NaN or infinite error the method returns NaN at once, leaving this
                         // trial step applied.
-                        xShiftPlus = cf.GetError(ApplyAlignmentP(profiles).SelectMany(q => q.Value).ToArray());
+                        errorPlus = fixture.GetError(ApplyAlignmentToProfiles(profiles).SelectMany(q => q.Value).ToArray());
 
                         //check to make sure nothing weird happened.
-                        if (double.IsNaN(xShiftPlus) || double.IsInfinity(xShiftPlus)) { return double.NaN; }
+                        if (double.IsNaN(errorPlus) || double.IsInfinity(errorPlus)) { return double.NaN; }
 
                         // if error decreased, increase adjustment and loop
-                        if (xShiftPlus <= minError)
+                        if (errorPlus <= minError)
                         {
                             madeChange = true;
                             maxAdj[paramIndex] *= 1.5;
-                            minError = xShiftPlus;
+                            minError = errorPlus;
                         }
                         else //error increased, decrease adjustment and test other direction
                         {
@@ -293,17 +293,17 @@ namespace SensorTester.Models.AutoAlignment
                     {
                         //adjust the shift the other direction
                         AdjustVariable(paramIndex, -maxAdj[paramIndex]);
-                        xShiftMinus = cf.GetError(ApplyAlignmentP(profiles).SelectMany(q => q.Value).ToArray());
+                        errorMinus = fixture.GetError(ApplyAlignmentToProfiles(profiles).SelectMany(q => q.Value).ToArray());
 
                         //check to make sure nothing weird happened.
-                        if (double.IsNaN(xShiftMinus) || double.IsInfinity(xShiftMinus)) { return double.NaN; }
+                        if (double.IsNaN(errorMinus) || double.IsInfinity(errorMinus)) { return double.NaN; }
 
                         //if the error decreased increase the step size.
-                        if (xShiftMinus <= minError)
+                        if (errorMinus <= minError)
                         {
                             madeChange = true;
                             maxAdj[paramIndex] *= 1.5;
-                            minError = xShiftMinus;
+                            minError = errorMinus;
                         }
                         else//if the error increased, set the point back to the origin and lower the bounds
                         {
@@ -322,10 +322,10 @@ namespace SensorTester.Models.AutoAlignment
                     if (!madeChange)
                     {
                         //is the error BEHIND an incresed X shift or a decreased X shift
-                        if (((xShiftPlus + xShiftMinus) - (2 * minError)) < (minError / 20))
+                        if (((errorPlus + errorMinus) - (2 * minError)) < (minError / 20))
                         {
                             maxAdj[paramIndex] *= 2;
-                            if (xShiftPlus < xShiftMinus)
+                            if (errorPlus < errorMinus)
                             {
                                 AdjustVariable(paramIndex, maxAdj[paramIndex] / 2);
                             }
@@ -335,7 +335,7 @@ namespace SensorTester.Models.AutoAlignment
                             }
 
                             // The new error is accepted even if it is higher than before.
-                            minError = cf.GetError(ApplyAlignmentP(profiles).SelectMany(q => q.Value).ToArray());
+                            minError = fixture.GetError(ApplyAlignmentToProfiles(profiles).SelectMany(q => q.Value).ToArray());
                             if (double.IsNaN(minError) || double.IsInfinity(minError)) { return double.NaN; }
                         }
                         else//the error reached the absolute min and no action needs to be taken.
@@ -346,7 +346,7 @@ namespace SensorTester.Models.AutoAlignment
                 }
 
             }
-            return cf.GetError(ApplyAlignmentP(profiles).SelectMany(q => q.Value).ToArray());
+            return fixture.GetError(ApplyAlignmentToProfiles(profiles).SelectMany(q => q.Value).ToArray());
         }
 
         /// <summary>
