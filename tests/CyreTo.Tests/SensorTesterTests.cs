@@ -85,9 +85,9 @@ public class SensorTesterTests
         alignment.Configure();
         alignment.AlignmentFixture = new AlignmentFixture(new[] { new LineFeature(-30, 12, 30, 12) });
         alignment.CurrentProfiles = profiles;
-        Assert.Equal(0, alignment.Cvm.AutoAlignmentValues.Error, 6);
+        Assert.Equal(0, alignment.ValuesViewModel.AutoAlignmentValues.Error, 6);
         alignment.ChangeOffset(0, 1);
-        Assert.Equal(1, alignment.Cvm.AutoAlignmentValues.Error, 6);
+        Assert.Equal(1, alignment.ValuesViewModel.AutoAlignmentValues.Error, 6);
         system.Dispose();
     }
 

@@ -35,7 +35,7 @@ namespace SensorTester.ViewModels
         private bool isBusy;
 
         public PlotModel LiveDataPlotModel { get; } = new() { PlotType = OxyPlot.PlotType.Cartesian };
-        public AutoAlignmentValuesViewModel Cvm { get; }
+        public AutoAlignmentValuesViewModel ValuesViewModel { get; }
         public ScanSystem ScanSystem { get; set; }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace SensorTester.ViewModels
 
             SetupPlot();
 
-            Cvm = new AutoAlignmentValuesViewModel(alignmentValues);
+            ValuesViewModel = new AutoAlignmentValuesViewModel(alignmentValues);
             // An empty profile set must exist before CableIsUpstream is set, because that setter
             // redraws and reads the profile count.
             CurrentProfiles = new Dictionary<CameraLaserPair, IProfile>();
@@ -235,7 +235,7 @@ namespace SensorTester.ViewModels
         /// </summary>
         public void OpenFixture()
         {
-            OpenFileDialogSettings Settings = new OpenFileDialogSettings
+            OpenFileDialogSettings settings = new OpenFileDialogSettings
             {
                 Title = "Load Alignment Fixture...",
                 InitialDirectory = Assembly.GetExecutingAssembly().Location,
@@ -243,12 +243,12 @@ namespace SensorTester.ViewModels
                 FilterIndex = 1,
                 CheckFileExists = false
             };
-            var isOpened = dialogService.ShowOpenFileDialog(this, Settings);
+            var isOpened = dialogService.ShowOpenFileDialog(this, settings);
             if (isOpened != true)
             {
                 return;
             }
-            var fixture = AlignmentFixtureReader.ReadFromFile(Settings.FileName);
+            var fixture = AlignmentFixtureReader.ReadFromFile(settings.FileName);
             // A file that yields no fixture leaves the previously loaded fixture in place.
             if (fixture != null)
             {
@@ -263,13 +263,13 @@ namespace SensorTester.ViewModels
         {
             // The same command starts scanning and, while scanning, cancels it, which is what lets
             // the "Toggle Scanning" label work.
-            if (IsScanning)
+            if (isScanning)
             {
-                TokenSource?.Cancel();
+                tokenSource?.Cancel();
                 return;
             }
 
-            TokenSource = new CancellationTokenSource();
+            tokenSource = new CancellationTokenSource();
 
             // Each start rebuilds the series from the head's camera and laser pairs so the plot
             // always matches the head being scanned.
@@ -295,7 +295,7 @@ namespace SensorTester.ViewModels
                 return;
             }
 
-            IsScanning = true;
+            isScanning = true;
             // The first 20 profiles are taken and dropped before collecting, so the plotted set
             // comes from later profiles.
             for (var i = 0; i < 20; i++)
@@ -310,7 +310,7 @@ namespace SensorTester.ViewModels
             var profilesPerUpdate = ScanHead.Specification.NumberOfCameras;
             _ = Task.Run(() =>
             {
-                var ct = TokenSource.Token;
+                var ct = tokenSource.Token;
 
                 IProfile profile = default;
                 while (true)
@@ -349,7 +349,7 @@ namespace SensorTester.ViewModels
                     }
                 }
 
-                IsScanning = false;
+                isScanning = false;
             });
         }
 
@@ -582,9 +582,9 @@ namespace SensorTester.ViewModels
             activeSeries.Apply(s => s.Value.Points.Clear());
             // A snapshot is taken so the plotted points and the error below are computed from the
             // same set even if CurrentProfiles is replaced meanwhile.
-            var _currentProfiles = CurrentProfiles.ToDictionary(d => d.Key, i => i.Value);
+            var profilesSnapshot = CurrentProfiles.ToDictionary(d => d.Key, i => i.Value);
             //update point
-            foreach (var item in _currentProfiles)
+            foreach (var item in profilesSnapshot)
             {
                 //set series marker properties
                 activeSeries[item.Key].MarkerFill = item.Value.Camera == Camera.B ? OxyColors.Red : OxyColors.Blue;
@@ -601,7 +601,7 @@ namespace SensorTester.ViewModels
             {
                 // Error is measured on the aligned points of all pairs together against the
                 // fixture's features.
-                alignmentValues.Error = AlignmentFixture.GetError(alignmentValues.ApplyAlignmentToProfiles(_currentProfiles).SelectMany(p => p.Value).ToArray());
+                alignmentValues.Error = AlignmentFixture.GetError(alignmentValues.ApplyAlignmentToProfiles(profilesSnapshot).SelectMany(p => p.Value).ToArray());
             }
             LiveDataPlotModel.InvalidatePlot(true);
         }
@@ -641,8 +641,8 @@ namespace SensorTester.ViewModels
             }
             // Only orientation is taken from the message; its position and roll are not applied
             // here.
-            var o = message.Orientation;
-            if (o == ScanHeadOrientation.CableIsUpstream)
+            var orientation = message.Orientation;
+            if (orientation == ScanHeadOrientation.CableIsUpstream)
             {
                 CableIsUpstream = true;
             }
@@ -693,10 +693,10 @@ namespace SensorTester.ViewModels
         }
 
         #region IDisposable Support
-        private CancellationTokenSource TokenSource;
+        private CancellationTokenSource tokenSource;
         private Dictionary<CameraLaserPair, ScatterSeries> activeSeries;
         private Dictionary<CameraLaserPair, IProfile> currentProfiles;
-        private bool IsScanning;
+        private bool isScanning;
         private bool continualAlignmentUpdate;
 
         public void Dispose()
@@ -713,7 +713,7 @@ namespace SensorTester.ViewModels
                 if (disposing)
                 {
                     // Dispose managed state (managed objects).
-                    TokenSource?.Dispose();
+                    tokenSource?.Dispose();
                 }
                 disposed = true;
             }
