@@ -140,9 +140,9 @@ public partial class MultiSelectComboBox
     {
         // Each node is selected exactly when its title is in SelectedItems; with no collection none
         // is. Titles with no node are ignored.
-        foreach (Node nd in this.nodeList)
+        foreach (Node node in this.nodeList)
         {
-            nd.IsSelected = this.SelectedItems?.Contains(nd.Title) == true;
+            node.IsSelected = this.SelectedItems?.Contains(node.Title) == true;
         }
     }
 

@@ -83,16 +83,16 @@ public class LiveImageDataViewModel : Screen,
         ImageTab.Clear();
         foreach (var head in scanHeads)
         {
-            foreach (var caml in head.Cameras)
+            foreach (var camera in head.Cameras)
             {
-                ImageTab.Add(new LiveImageDataTabViewModel(distributor, head, caml));
+                ImageTab.Add(new LiveImageDataTabViewModel(distributor, head, camera));
             }
         }
         // Image size is taken from the first head only; all heads are assumed to share one camera
         // size. An empty sequence throws here.
-        var sh = scanHeads.First().Specification;
-        imageHeight = (int)sh.MaxCameraRows;
-        imageWidth = (int)sh.MaxCameraColumns;
+        var specification = scanHeads.First().Specification;
+        imageHeight = (int)specification.MaxCameraRows;
+        imageWidth = (int)specification.MaxCameraColumns;
         // Three bytes per pixel for Bgr24, e.g. 1088 x 1456 x 3 = 4,752,384 bytes.
         colorImage = new byte[imageHeight*imageWidth*3];
         // Selecting tab 0 pushes its settings to the distributor; requires at least one camera.
@@ -135,14 +135,14 @@ public class LiveImageDataViewModel : Screen,
 
                     // Subpixel is in 1/32 pixel units, so 3200 rounds to row 100. Row 0, rows
                     // past the image and out-of-range brightness are skipped.
-                    var sp = (int)Math.Round(peak.Value.Subpixel / 32.0);
-                    if (sp <= 0 || sp >= imageHeight || peak.Value.Brightness <= 0 || peak.Value.Brightness >= 32768)
+                    var row = (int)Math.Round(peak.Value.Subpixel / 32.0);
+                    if (row <= 0 || row >= imageHeight || peak.Value.Brightness <= 0 || peak.Value.Brightness >= 32768)
                     {
                         continue;
                     }
 
-                    // Peaks are indexed by column p, so the red mark goes at row sp, column p.
-                    var i = (sp * imageWidth + p) * 3;
+                    // Peaks are indexed by column p, so the red mark goes at that row, column p.
+                    var i = (row * imageWidth + p) * 3;
                     colorImage[i] = 0;
                     colorImage[i+1] = 0;
                     colorImage[i+2] = 255;

@@ -136,27 +136,27 @@ public class LivePointDataViewModel : Screen,
                         continue;
                     }
 
-                    OxyColor oc;
+                    OxyColor color;
                     // Colour scheme: by laser on multi-laser heads, otherwise by head and camera
                     // when several heads exist, else by camera.
                     if (head.Lasers.Count() > 1)
                     {
-                        oc = OxyColorGenerator.GetColor((int)laser - 1, 0);
+                        color = OxyColorGenerator.GetColor((int)laser - 1, 0);
                     }
                     else if (scanHeads.Count() > 1)
                     {
-                        oc = OxyColorGenerator.GetColor((int)head.ID, (int)cam - 1);
+                        color = OxyColorGenerator.GetColor((int)head.ID, (int)cam - 1);
                     }
                     else
                     {
-                        oc = OxyColorGenerator.GetColor((int)cam - 1, 0);
+                        color = OxyColorGenerator.GetColor((int)cam - 1, 0);
                     }
                     var newSeries = new ScatterSeries
                     {
                         MarkerType = MarkerType.Cross,
                         MarkerSize = 2,
-                        MarkerFill = oc,
-                        MarkerStroke = oc,
+                        MarkerFill = color,
+                        MarkerStroke = color,
                         Title = $"Head {head.ID} - {cam} - {laser}"
                     };
 
@@ -207,28 +207,28 @@ public class LivePointDataViewModel : Screen,
 
         lock (latestProfiles)
         {
-            foreach (var shid in latestProfiles.Keys)
+            foreach (var headId in latestProfiles.Keys)
             {
-                foreach (var cam in latestProfiles[shid].Keys)
+                foreach (var cam in latestProfiles[headId].Keys)
                 {
-                    foreach (var laser in latestProfiles[shid][cam].Keys)
+                    foreach (var laser in latestProfiles[headId][cam].Keys)
                     {
-                        var validPoints = latestProfiles[shid][cam][laser].GetValidXYPoints();
+                        var validPoints = latestProfiles[headId][cam][laser].GetValidXYPoints();
                         // Throws KeyNotFoundException if a profile arrives for a head, camera or laser
                         // not set up in Configure.
-                        activeSeries[shid][cam][laser].Points.Clear();
-                        activeSeries[shid][cam][laser].Points.AddRange(validPoints.Select(q => new ScatterPoint(q.X, q.Y, double.NaN, q.Brightness, null)));
-                        Info.Update(latestProfiles[shid][cam][laser]);
+                        activeSeries[headId][cam][laser].Points.Clear();
+                        activeSeries[headId][cam][laser].Points.AddRange(validPoints.Select(q => new ScatterPoint(q.X, q.Y, double.NaN, q.Brightness, null)));
+                        Info.Update(latestProfiles[headId][cam][laser]);
                         if (ShowLsf && validPoints.Count() > 1)
                         {
                             LeastSquaresFit(validPoints, out double m, out double b);
-                            LiveDataPlotModel.Annotations.Add(new LineAnnotation { Slope = m, Intercept = b, Tag = nameof(LeastSquaresFit), Color = activeSeries[shid][cam][laser].MarkerFill });
+                            LiveDataPlotModel.Annotations.Add(new LineAnnotation { Slope = m, Intercept = b, Tag = nameof(LeastSquaresFit), Color = activeSeries[headId][cam][laser].MarkerFill });
                         }
                     }
 
                     // Clearing after drawing means a pair with no new profile keeps its last points on
                     // screen until new data arrives.
-                    latestProfiles[shid][cam].Clear();
+                    latestProfiles[headId][cam].Clear();
                 }
             }
         }

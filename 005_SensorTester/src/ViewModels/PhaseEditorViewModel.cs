@@ -79,8 +79,8 @@ public class PhaseEditorViewModel : Screen
                 // nothing to the maximum.
                 if (PhaseableItems.ContainsKey(item))
                 {
-                    Tuple<uint, Camera, Laser> tes = PhaseableItems[item];
-                    ScanHead? head = scanHeads.FirstOrDefault(q => q.ID == tes.Item1);
+                    Tuple<uint, Camera, Laser> entry = PhaseableItems[item];
+                    ScanHead? head = scanHeads.FirstOrDefault(q => q.ID == entry.Item1);
                     if (head != null)
                     {
                         maxLaserOnTimeUs = Math.Max(head.Configuration.MaxLaserOnTimeUs, maxLaserOnTimeUs);

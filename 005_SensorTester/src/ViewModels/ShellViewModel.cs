@@ -377,8 +377,7 @@ namespace SensorTester.ViewModels
                 IReadOnlyCollection<ScanHead> connectionResults = ScanSystemEditor.Connect(TimeSpan.FromSeconds(3));
                 // The returned heads are treated as those that failed to connect, so an empty
                 // collection means every head connected.
-                int notConnectedCount = connectionResults.Count;
-                if (notConnectedCount.Equals(0))
+                if (connectionResults.Count == 0)
                 {
                     State = ConnectionState.Connected;
 
@@ -555,14 +554,14 @@ namespace SensorTester.ViewModels
         }
 
         /// <summary>
-        /// Each rule is set to log from level l up to Off. ReconfigExistingLoggers applies the
+        /// Each rule is set to log from level up to Off. ReconfigExistingLoggers applies the
         /// change to loggers already created, such as the static one here.
         /// </summary>
-        private static void SetLevelForAllRules(LogLevel l)
+        private static void SetLevelForAllRules(LogLevel level)
         {
             foreach (LoggingRule rule in LogManager.Configuration.LoggingRules)
             {
-                rule.SetLoggingLevels(l, LogLevel.Off);
+                rule.SetLoggingLevels(level, LogLevel.Off);
             }
 
             LogManager.ReconfigExistingLoggers();
