@@ -65,13 +65,13 @@ public class LivePointDataViewModel : Screen,
         m = 1 / denom * (sumX * sumY - points.Count() * sumXy);
         b = 1 / denom * (sumX * sumXy - sumXx * sumY);
 
-        double rv = 0;
+        double sumSquaredResiduals = 0;
         foreach (var coord in points)
         {
             var dist = coord.Y - (m * coord.X + b);
-            rv += dist * dist;
+            sumSquaredResiduals += dist * dist;
         }
-        return Math.Sqrt(rv);
+        return Math.Sqrt(sumSquaredResiduals);
     }
 
     public Task HandleAsync(IProfile? message, CancellationToken cancellationToken)
